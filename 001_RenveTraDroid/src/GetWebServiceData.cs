@@ -6,6 +6,8 @@ using System.Threading;
 using RenveTra.Droid.CAP;
 using System.Threading.Tasks;
 
+[assembly: Xamarin.Forms.Dependency(typeof(RenveTra.Droid.GetWebServiceData))]
+
 namespace RenveTra.Droid
 {
 	/// <summary>

@@ -1,7 +1,6 @@
 #pragma warning disable 1591
 
 namespace RenveTra.Droid {
-	[System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "12.2.8.165")]
 	public partial class Resource {
 
 		public partial class Style {

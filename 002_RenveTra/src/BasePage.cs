@@ -27,6 +27,7 @@ namespace RenveTra
         }
 
         public int iServerVer = 20210813;
+        protected static RenveTra CurrRenveTra { get { return RenveTra.CurrRenveTra; } }
         public BasePage()
         {
             var actInd = new ActivityIndicator
@@ -87,7 +88,7 @@ namespace RenveTra
         /// returns an empty string. If the opening tag is present but no closing tag follows, the
         /// computed length is negative and Substring throws.
         /// </summary>
-        public String XmlForClass(String sXml, String sTag, bool bArrayOf)
+        public String XmlForClass(String sXml, String sTag, bool bArrayOf = true)
         {
             string strInitTag = "<" + sTag + ">";
             string strEndTag = "</" + sTag + ">";

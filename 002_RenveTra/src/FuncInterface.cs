@@ -13,7 +13,7 @@ namespace RenveTra
         /// iReCount is passed through to the platform implementation, which decides any retry
         /// behaviour.
         /// </summary>
-        string GetXmlData(wbsLoginItem owbsLoginItem, string sFunc, object[] wParams, bool bUco, int iReCount);
+        string GetXmlData(wbsLoginItem owbsLoginItem, string sFunc, object[] wParams, bool bUco = true, int iReCount = 0);
         object GetXmlData2(wbsLoginItem owbsLoginItem, string sFunc, object[] wParams, bool bUco, string sProgID);
         int UpdateDeviceToken(wbsLoginItem owbsLoginItem, string sFunc, string sMethodName, object[] wParams, bool bUco);
         /// <summary>

@@ -3,6 +3,8 @@ using System.Threading.Tasks;
 
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
+using Page = Xamarin.Forms.Page;
+using NavigationPage = Xamarin.Forms.NavigationPage;
 
 namespace RenveTra
 {

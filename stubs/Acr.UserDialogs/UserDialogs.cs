@@ -1,0 +1,46 @@
+// Stand-in for the Acr.UserDialogs package, which NuGet does not serve here. It holds only the
+// members the app calls; the loading mask is recorded and printed instead of drawn.
+using System;
+
+namespace Acr.UserDialogs
+{
+    public enum MaskType
+    {
+        Black,
+        Clear,
+        Gradient
+    }
+
+    public interface IUserDialogs
+    {
+        void ShowLoading(string title = null, MaskType? maskType = null);
+        void HideLoading();
+    }
+
+    public static class UserDialogs
+    {
+        public static IUserDialogs Instance { get; set; } = new LoadingDialogs();
+
+        public static void Init(object activity)
+        {
+            Instance = new LoadingDialogs();
+        }
+    }
+
+    public class LoadingDialogs : IUserDialogs
+    {
+        /// <summary>The text of the loading mask now shown, or null when none is.</summary>
+        public static string Loading { get; private set; }
+
+        public void ShowLoading(string title = null, MaskType? maskType = null)
+        {
+            Loading = title ?? string.Empty;
+            Console.WriteLine("[loading] " + Loading + " (" + (maskType ?? MaskType.Black) + ")");
+        }
+
+        public void HideLoading()
+        {
+            Loading = null;
+        }
+    }
+}
