@@ -158,8 +158,20 @@ namespace RenveTra.Tests
             Do(() => list.SelectedItem = item);
         }
 
+        /// <summary>Waits until the app has had nothing to do for a while, so that nothing of this test runs on into the next.</summary>
+        public static void Settle()
+        {
+            for (int quiet = 0; quiet < 3; )
+            {
+                int before = MainThread.Done;
+                Thread.Sleep(100);
+                quiet = MainThread.Done == before ? quiet + 1 : 0;
+            }
+        }
+
         public void Dispose()
         {
+            Settle();
             Server.Stop();
         }
     }

@@ -16,6 +16,10 @@ namespace AndroidHost
         /// <summary>Exceptions that escaped the app's code on the main thread.</summary>
         public static readonly List<Exception> Faults = new List<Exception>();
 
+        /// <summary>How many pieces of work the main thread has run.</summary>
+        public static int Done { get { return done; } }
+        static int done;
+
         public static bool IsCurrent { get { return Thread.CurrentThread == thread; } }
 
         public static void Start()
@@ -37,6 +41,7 @@ namespace AndroidHost
                 try
                 {
                     action();
+                    Interlocked.Increment(ref done);
                 }
                 catch (Exception e)
                 {
