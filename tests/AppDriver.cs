@@ -113,6 +113,11 @@ namespace RenveTra.Tests
             MainThread.Invoke(action);
         }
 
+        public T Do<T>(Func<T> function)
+        {
+            return MainThread.Invoke(function);
+        }
+
         public static IEnumerable<Element> Within(Element element)
         {
             foreach (var child in ((IElementController)element).LogicalChildren)

@@ -715,8 +715,8 @@ namespace RenveTra
         /// </summary>
         public void DoBuyCheck()
         {
-            // OpenFlag is never cleared here, so the submit button and product selection stay
-            // locked afterward, including after a failed submit.
+            // OpenFlag locks the submit button and product selection while the order is sent; a
+            // refused submit clears it so the order can be changed and sent again.
             this.OpenFlag = true;
             UserDialogs.Instance.ShowLoading("Loading", MaskType.Gradient);
 
@@ -746,6 +746,7 @@ namespace RenveTra
             // event does not fire.
             if (this.sGroupBuyData != string.Empty)
             {
+                this.OpenFlag = false;
                 this.DisplayAlert(AppResources.Warning, this.sGroupBuyData, AppResources.Confirm);
                 return;
             }

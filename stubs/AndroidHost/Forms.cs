@@ -66,6 +66,48 @@ namespace Xamarin.Forms
             }
         }
 
+        /// <summary>The app's private storage (Forms keeps its image cache there): a folder under the temporary folder.</summary>
+        class AppStorage : IIsolatedStorageFile
+        {
+            static readonly string root = Path.Combine(Path.GetTempPath(), "RenveTraAppStorage");
+
+            static string Full(string path)
+            {
+                return Path.Combine(root, path);
+            }
+
+            public Task CreateDirectoryAsync(string path)
+            {
+                Directory.CreateDirectory(Full(path));
+                return Task.FromResult(0);
+            }
+
+            public Task<bool> GetDirectoryExistsAsync(string path)
+            {
+                return Task.FromResult(Directory.Exists(Full(path)));
+            }
+
+            public Task<bool> GetFileExistsAsync(string path)
+            {
+                return Task.FromResult(File.Exists(Full(path)));
+            }
+
+            public Task<DateTimeOffset> GetLastWriteTimeAsync(string path)
+            {
+                return Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(Full(path))));
+            }
+
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access)
+            {
+                return OpenFileAsync(path, mode, access, FileShare.Read);
+            }
+
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share)
+            {
+                return Task.FromResult<Stream>(new FileStream(Full(path), mode, access, share));
+            }
+        }
+
         class HostPlatformServices : IPlatformServices
         {
             public bool IsInvokeRequired { get { return !MainThread.IsCurrent; } }
@@ -133,7 +175,7 @@ namespace Xamarin.Forms
 
             public IIsolatedStorageFile GetUserStoreForApplication()
             {
-                throw new NotSupportedException("No isolated storage on the host stand-in.");
+                return new AppStorage();
             }
 
             public void OpenUriAction(Uri uri)

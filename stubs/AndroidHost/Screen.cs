@@ -1,7 +1,8 @@
 // Stand-in for what the Android platform does with pages, without drawing them: it keeps the
 // modal stack, works out which pages are on screen (the top modal page or MainPage, and inside
 // it each navigation page's and tab page's current page and a flyout's menu and detail), marks
-// them platform-enabled and sends Appearing and Disappearing as they come and go. It prints each
+// them platform-enabled and sends Appearing and Disappearing as they come and go; pushes and pops
+// end a moment later, as a page transition does. It prints each
 // page shown, answers alerts (accept unless Answers says otherwise) and prints opened links.
 using System;
 using System.Collections.Concurrent;
@@ -108,7 +109,15 @@ namespace AndroidHost
                         if (page is NavigationPage || page is MultiPage<Page> || page is FlyoutPage)
                         {
                             if (watched.Add(page))
+                            {
                                 page.PropertyChanged += OnContainerChanged;
+                                if (page is INavigationPageController navigation)
+                                {
+                                    navigation.PushRequested += OnTransition;
+                                    navigation.PopRequested += OnTransition;
+                                    navigation.PopToRootRequested += OnTransition;
+                                }
+                            }
                         }
                         else
                         {
@@ -128,6 +137,14 @@ namespace AndroidHost
             {
                 refreshing = false;
             }
+        }
+
+        /// <summary>A push or pop ends a moment later on the main thread, as a platform's page transition does.</summary>
+        static void OnTransition(object sender, NavigationRequestedEventArgs args)
+        {
+            var done = new TaskCompletionSource<bool>();
+            MainThread.Post(() => done.SetResult(true));
+            args.Task = done.Task;
         }
 
         static void OnAlert(Page page, AlertArguments args)
