@@ -126,12 +126,13 @@ namespace RenveTra.Tests
                 foreach (var inner in Within(child))
                     yield return inner;
             }
-            if (element is ListView list && list.Header is Element header)
-            {
-                yield return header;
-                foreach (var inner in Within(header))
-                    yield return inner;
-            }
+            if (element is ListView list)
+                foreach (var part in new[] { list.Header, list.Footer }.OfType<Element>())
+                {
+                    yield return part;
+                    foreach (var inner in Within(part))
+                        yield return inner;
+                }
         }
 
         public T View<T>(Page page, Func<T, bool> where = null) where T : Element

@@ -61,6 +61,7 @@ namespace RenveTra
                 trGroupBuyData = new StringReader(sGroupBuyData);
                 XmlSerializer serializer = new XmlSerializer(typeof(List<PsnOrderHistory>));
                 List<PsnOrderHistory> oPsnOrderHistory = (List<PsnOrderHistory>)serializer.Deserialize(trGroupBuyData);
+                List<PsnOrderHistory> oLoadedHistory = new List<PsnOrderHistory>(oPsnOrderHistory);
 
                 for (int iLoop = 0; iLoop < oPsnOrderHistory.Count; iLoop++)
                 {
@@ -98,8 +99,8 @@ namespace RenveTra
                     ItemsSource = xProduct,
                 };
 
-                // This handler reads oPsnOrderHistory when a row is tapped, so after More has run
-                // it searches the latest page rather than the first.
+                // This handler searches every page loaded so far, so a row of the first page is
+                // still found after More has run.
                 lv.ItemSelected += async (sender, e) =>
                 {
                     if (lv.SelectedItem == null)
@@ -116,7 +117,7 @@ namespace RenveTra
                         OpenFlag = true;
                         // Matches the raw record on both bill number and row id, since a bill
                         // number alone may repeat. It is null when no record matches.
-                        var CrowId = oPsnOrderHistory.Find(x => (x.BillNo == ProductItem.BillNo) && (x.FromRowId == ProductItem.FromRowId));
+                        var CrowId = oLoadedHistory.Find(x => (x.BillNo == ProductItem.BillNo) && (x.FromRowId == ProductItem.FromRowId));
                         var DPage = new ShowDetailPage(owbsLoginItem, ProductItem, FromTag, CrowId);
 
                         await Navigation.PushAsync(DPage);
@@ -154,6 +155,7 @@ namespace RenveTra
                             trGroupBuyData = new StringReader(sGroupBuyData);
                             serializer = new XmlSerializer(typeof(List<PsnOrderHistory>));
                             oPsnOrderHistory = (List<PsnOrderHistory>)serializer.Deserialize(trGroupBuyData);
+                            oLoadedHistory.AddRange(oPsnOrderHistory);
 
                             for (int iLoop = 0; iLoop < oPsnOrderHistory.Count; iLoop++)
                             {
@@ -172,6 +174,10 @@ namespace RenveTra
                                 string sTmpOrderDt = dtOrder.ToString("yyyyMMddHHmmss").Substring(0, 4) + "/" + dtOrder.ToString("yyyyMMddHHmmss").Substring(4, 2) + "/" + dtOrder.ToString("yyyyMMddHHmmss").Substring(6, 2) + " " + dtOrder.ToString("yyyyMMddHHmmss").Substring(8, 2) + ":" + dtOrder.ToString("yyyyMMddHHmmss").Substring(10, 2) + AppResources.sOrderTime;
                                 string sTmpOrderFT = dtFin.ToString("yyyyMMddHHmmss").Substring(0, 4) + "/" + dtFin.ToString("yyyyMMddHHmmss").Substring(4, 2) + "/" + dtFin.ToString("yyyyMMddHHmmss").Substring(6, 2) + " " + dtFin.ToString("yyyyMMddHHmmss").Substring(8, 2) + ":" + dtFin.ToString("yyyyMMddHHmmss").Substring(10, 2) + AppResources.sOrderStop;
 
+                                if (BasePage.iDbversion == 830)
+                                {
+                                    oPsnOrderHistory[iLoop].FromRowId = oPsnOrderHistory[iLoop].FromRowCode;
+                                }
                                 xProduct.Add(new PsnOrderHistoryItem(sProImg, oPsnOrderHistory[iLoop].BillNo, oPsnOrderHistory[iLoop].ProdName, oPsnOrderHistory[iLoop].VendorName, oPsnOrderHistory[iLoop].Quantity, oPsnOrderHistory[iLoop].Money, oPsnOrderHistory[iLoop].OrderTime, sTmpOrderDt, sTmpOrderFT, oPsnOrderHistory[iLoop].FromRowId, oPsnOrderHistory[iLoop].ProdSummary, oPsnOrderHistory[iLoop].PsnLimit, oPsnOrderHistory[iLoop].Summary, oPsnOrderHistory[iLoop].Price));
                             }
                         }

@@ -150,8 +150,8 @@ namespace AndroidHost
         static void OnAlert(Page page, AlertArguments args)
         {
             bool answer = true;
-            if (args.Accept != null)
-                Answers.TryDequeue(out answer);
+            if (args.Accept != null && Answers.TryDequeue(out bool queued))
+                answer = queued;
             lock (Alerts)
                 Alerts.Add(args.Title + ": " + args.Message);
             Console.WriteLine("[alert] " + args.Title + ": " + args.Message + " -> " + (args.Accept == null ? args.Cancel : answer ? args.Accept : args.Cancel));
