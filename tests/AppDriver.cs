@@ -78,6 +78,13 @@ namespace RenveTra.Tests
             return Shown<HomePage>();
         }
 
+        /// <summary>Chooses the side menu's entry with the tag.</summary>
+        public void Menu(string tag)
+        {
+            var list = View<ListView>(Shown<HomeMenuPage>());
+            Select(list, list.ItemsSource.Cast<MenuItem>().Single(m => m.MenuTag == tag));
+        }
+
         /// <summary>Runs the check on the main thread until it holds.</summary>
         public void WaitFor(Func<bool> check, string what)
         {

@@ -12,9 +12,7 @@ namespace RenveTra.Tests
         static ShowPage OpenTab(AppDriver app, string menuTag)
         {
             app.StartSignedIn();
-            var menu = app.Shown<HomeMenuPage>();
-            var list = app.View<ListView>(menu);
-            app.Select(list, list.ItemsSource.Cast<MenuItem>().Single(m => m.MenuTag == menuTag));
+            app.Menu(menuTag);
             return app.Shown<ShowPage>(p => p.Title == (menuTag == "ListPage" ? "目前訂單" : "歷史訂單") && p.Content is ListView);
         }
 
