@@ -61,6 +61,7 @@ namespace RenveTra.Tests
 
         public static wbsLoginItem SavedSettings()
         {
+            Settle();
             using (var reader = new StreamReader(SettingsFile))
                 return (wbsLoginItem)new XmlSerializer(typeof(wbsLoginItem)).Deserialize(reader);
         }
@@ -75,6 +76,7 @@ namespace RenveTra.Tests
         {
             SaveSettings(Login(account, isPass: true));
             Start();
+            WaitFor(() => State.DeviceTokens(account).Contains(AzureKey.deviceToken), "the buy page's sign-in check");
             return Shown<HomePage>();
         }
 

@@ -57,7 +57,6 @@ namespace RenveTra.Tests
                 Assert.Equal(new[] { true, false, true }, offers.Select(o => o.IsHot));
                 Assert.Equal(new[] { true, true, false }, offers.Select(o => o.StoreBuyFlag));
                 Assert.Equal(new[] { "2", "6" }, new[] { offers[0].TotalPsn, offers[0].TotalQty });
-                app.WaitFor(() => app.State.DeviceTokens("staff").Contains(AzureKey.deviceToken), "the token registered by the buy page");
 
                 var list = app.View<ListView>(buy);
                 app.Do(() => list.RefreshCommand.Execute(null));

@@ -95,11 +95,10 @@ namespace RenveTra.Tests
             {
                 AppDriver.SaveSettings(app.Login(passKeep: passKeep, isPass: true));
                 app.Start();
-                app.WaitFor(() => app.State.DeviceTokens("staff").Contains(AzureKey.deviceToken), "the token registered");
+                app.WaitFor(() => app.State.DeviceTokens("staff").Contains(AzureKey.deviceToken), "the token registered by the buy page");
                 app.Menu("Logout");
                 app.Shown<LoginPage>();
                 app.WaitFor(() => app.State.DeviceTokens("staff").Length == 0, "the token unregistered");
-                AppDriver.Settle();
                 var saved = AppDriver.SavedSettings();
                 Assert.False(saved.IsPass);
                 Assert.Equal(keptPassword, saved.Password);
