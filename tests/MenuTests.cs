@@ -34,7 +34,9 @@ namespace RenveTra.Tests
                     app.Do(() => CultureInfo.CurrentUICulture = new CultureInfo("zh-CN"));
                     app.StartSignedIn();
                     app.Menu("AboutPage");
-                    Assert.StartsWith("员工团购", ((Label)app.Shown<AboutPage_CHS>().Content).Text);
+                    var about = app.Shown<AboutPage_CHS>();
+                    Assert.StartsWith("员工团购", ((Label)about.Content).Text);
+                    Assert.Equal("关于", about.Title);
                     AppDriver.Settle();
                 }
                 finally

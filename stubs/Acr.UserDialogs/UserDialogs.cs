@@ -1,5 +1,5 @@
 // Stand-in for the Acr.UserDialogs package, which NuGet does not serve here. It holds only the
-// members the app calls; the loading mask is recorded and printed instead of drawn.
+// members the app calls; the loading mask is printed instead of drawn.
 using System;
 
 namespace Acr.UserDialogs
@@ -29,18 +29,13 @@ namespace Acr.UserDialogs
 
     public class LoadingDialogs : IUserDialogs
     {
-        /// <summary>The text of the loading mask now shown, or null when none is.</summary>
-        public static string Loading { get; private set; }
-
         public void ShowLoading(string title = null, MaskType? maskType = null)
         {
-            Loading = title ?? string.Empty;
-            Console.WriteLine("[loading] " + Loading + " (" + (maskType ?? MaskType.Black) + ")");
+            Console.WriteLine("[loading] " + title + " (" + (maskType ?? MaskType.Black) + ")");
         }
 
         public void HideLoading()
         {
-            Loading = null;
         }
     }
 }

@@ -16,8 +16,6 @@ namespace Xamarin.Forms
 {
     public static class Forms
     {
-        public static bool IsInitialized { get; private set; }
-
         public static void Init(Android.App.Activity activity, Android.OS.Bundle bundle)
         {
             var metrics = activity.Resources.DisplayMetrics;
@@ -25,7 +23,6 @@ namespace Xamarin.Forms
             Device.Info = new HostDeviceInfo(metrics.WidthPixels, metrics.HeightPixels, metrics.Density);
             Device.SetIdiom(TargetIdiom.Phone);
             DependencyService.Register<ISystemResourcesProvider, HostSystemResources>();
-            IsInitialized = true;
         }
 
         class HostDeviceInfo : DeviceInfo

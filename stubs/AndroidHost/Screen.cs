@@ -33,8 +33,6 @@ namespace AndroidHost
         /// <summary>The pages on screen, outermost first.</summary>
         public static IReadOnlyList<Page> Shown { get { return shown; } }
 
-        public static IReadOnlyList<Page> ModalPages { get { return modals.ModalStack; } }
-
         internal static void Show(Application application)
         {
             if (app != null)
