@@ -2,8 +2,8 @@
 // modal stack, works out which pages are on screen (the top modal page or MainPage, and inside
 // it each navigation page's and tab page's current page and a flyout's menu and detail), marks
 // them platform-enabled and sends Appearing and Disappearing as they come and go; pushes and pops
-// end a moment later, as a page transition does. It prints each
-// page shown, answers alerts (accept unless Answers says otherwise) and prints opened links.
+// end a moment later, as a page transition does. It prints each page shown, answers alerts
+// (accept unless Answers says otherwise) and prints opened links.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
