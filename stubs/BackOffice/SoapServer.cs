@@ -147,10 +147,7 @@ namespace BackOffice
             {
                 case "int": return int.Parse(value, CultureInfo.InvariantCulture);
                 case "long": return long.Parse(value, CultureInfo.InvariantCulture);
-                case "short": return short.Parse(value, CultureInfo.InvariantCulture);
                 case "boolean": return System.Xml.XmlConvert.ToBoolean(value);
-                case "decimal": return decimal.Parse(value, CultureInfo.InvariantCulture);
-                case "double": return double.Parse(value, CultureInfo.InvariantCulture);
                 case "ArrayOfAnyType": return element.Elements().Select(Value).ToArray();
                 default: return value;
             }
@@ -171,9 +168,9 @@ namespace BackOffice
                 type = "xsd:boolean";
                 element.Value = b ? "true" : "false";
             }
-            else if (value is int || value is long || value is decimal)
+            else if (value is int)
             {
-                type = value is int ? "xsd:int" : value is long ? "xsd:long" : "xsd:decimal";
+                type = "xsd:int";
                 element.Value = Convert.ToString(value, CultureInfo.InvariantCulture);
             }
             else
