@@ -188,6 +188,8 @@ namespace RenveTra.Tests
         {
             Settle();
             Server.Stop();
+            lock (MainThread.Faults)
+                Xunit.Assert.Empty(MainThread.Faults);
         }
     }
 }

@@ -43,6 +43,14 @@ namespace RenveTra.Tests
                 {
                     app.Do(() => CultureInfo.CurrentUICulture = device);
                 }
+
+                // On a tablet the menu stays beside the page (split): an entry still opens its page.
+                var home = app.StartSignedIn();
+                app.Do(() => { Device.SetIdiom(TargetIdiom.Tablet); home.UpdateFlyoutLayoutBehavior(); });
+                app.Menu("ListPage");
+                app.Shown<TabPage>(t => t.CurrentPage.Title == "目前訂單");
+                app.Menu("AboutPage");
+                app.Shown<AboutPage_CHT>();
             }
         }
 

@@ -16,12 +16,12 @@ namespace RenveTra
 				// A new NavigationPage is built on each selection, so the previous navigation
 				// stack is dropped.
 				Detail = new NavigationPage(menuDetailPage); //显示菜单对应的内容
-				IsPresented = false; //收起菜单
+				if (CanChangeIsPresented) IsPresented = false; //收起菜单; split mode (tablet) keeps it shown
 			};
 			//响应菜单选择--不在主面板上显示的页面
 			menuPage.OnMenuSelectNoTab = (menuDetailPage) => {
 				Detail = new NavigationPage(menuDetailPage); //显示菜单对应的内容
-				IsPresented = false; //收起菜单
+				if (CanChangeIsPresented) IsPresented = false; //收起菜单; split mode (tablet) keeps it shown
 			};
 
 			Master = menuPage;
