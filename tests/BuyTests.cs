@@ -98,6 +98,11 @@ namespace RenveTra.Tests
                 app.Tap(Picture(app, order, "CountAdd.png"));
                 app.Tap(Picture(app, order, "CountCut.png"));
                 Assert.Equal(new[] { "2", "1200" }, new[] { quantity.Text, total.Text });
+                app.Do(() => quantity.Text = "-");
+                Assert.Equal(new[] { "0", "0" }, new[] { quantity.Text, total.Text });
+                app.Do(() => quantity.Text = "2.5");
+                app.Tap(Picture(app, order, "CountAdd.png"));
+                Assert.Equal(new[] { "3.5", "2100" }, new[] { quantity.Text, total.Text });
 
                 order = OpenOrder(app, Back(app, order, detail), "鳳梨酥禮盒");
                 app.Press(order, "查看評論");
@@ -122,7 +127,8 @@ namespace RenveTra.Tests
         }
 
         [Theory]
-        [InlineData("鳳梨酥禮盒", "4", true)]
+        [InlineData("鳳梨酥禮盒", "6", true)]
+        [InlineData("鳳梨酥禮盒", "4", false)]
         [InlineData("牛軋糖禮盒", "30", true)]
         [InlineData("牛軋糖禮盒", "29", false)]
         [InlineData("茶葉禮盒", "1000", false)]

@@ -376,8 +376,8 @@ namespace RenveTra
                 // Because && binds tighter than ||, an item with IsLimit false passes without any
                 // checks. Otherwise both caps must hold, and a cap of 0 means no cap. For example,
                 // LimitQty 100, QtySum 90 and a quantity of 10 leaves 0 and passes, while 11
-                // fails.
-                if ((Convert.ToDouble(oEipGroupBuyDetailItem.LimitQty) - Convert.ToDouble(oEipGroupBuyDetailItem.QtySum) - Convert.ToDouble(Quantity.Text) >= 0 || Convert.ToDouble(oEipGroupBuyDetailItem.LimitQty)==0) && (Convert.ToDouble(oEipGroupBuyDetailItem.PsnLimit) - Convert.ToDouble(oEipGroupBuyDetailItem.PsnSum) - Convert.ToDouble(Quantity.Text) >= 0 || Convert.ToDouble(oEipGroupBuyDetailItem.PsnLimit) == 0) || !oEipGroupBuyDetailItem.IsLimit)
+                // fails; PsnLimit caps this user's own quantity.
+                if ((Convert.ToDouble(oEipGroupBuyDetailItem.LimitQty) - Convert.ToDouble(oEipGroupBuyDetailItem.QtySum) - Convert.ToDouble(Quantity.Text) >= 0 || Convert.ToDouble(oEipGroupBuyDetailItem.LimitQty)==0) && (Convert.ToDouble(oEipGroupBuyDetailItem.PsnLimit) - Convert.ToDouble(Quantity.Text) >= 0 || Convert.ToDouble(oEipGroupBuyDetailItem.PsnLimit) == 0) || !oEipGroupBuyDetailItem.IsLimit)
                 { 
                     // Takes a local copy of the handler so the null check and the call below see
                     // the same delegate.
@@ -509,13 +509,15 @@ namespace RenveTra
                 layout = layout2;
             }
 
-            // Keeps the total in step with the quantity. Clearing the entry writes "0" back, which
-            // fires this handler again, now with "0", and sets the total to 0.
+            // Keeps the total in step with the quantity. Clearing the entry, or text that is not a
+            // number such as a lone sign, writes "0" back, which fires this handler again, now
+            // with "0", and sets the total to 0.
             Quantity.TextChanged += (sender, e) =>
             {
-                if (Quantity.Text != "")
+                double dQuantity;
+                if (double.TryParse(Quantity.Text, out dQuantity))
                 {
-                    PriceCount.Text = Convert.ToString(Convert.ToDouble(Quantity.Text) * Convert.ToDouble(Price.Text));
+                    PriceCount.Text = Convert.ToString(dQuantity * Convert.ToDouble(Price.Text));
                 }
                 else
                 {
@@ -545,9 +547,9 @@ namespace RenveTra
         {
             if (Quantity.Text != "")
             {
-                // The text is parsed as an integer, so whole-number text is required here.
+                // The text is parsed as a number, so a decimal quantity such as "2.5" gives "3.5".
                 // "{0:F0}" gets a string argument, so it passes the text through unchanged.
-                Quantity.Text = String.Format("{0:F0}", Convert.ToString(Convert.ToInt32(Quantity.Text) + 1));
+                Quantity.Text = String.Format("{0:F0}", Convert.ToString(Convert.ToDouble(Quantity.Text) + 1));
             }
             else
             {
@@ -561,10 +563,10 @@ namespace RenveTra
         {
             if (Quantity.Text != "")
             {
-                // Decrementing stops at 0, so the quantity never goes negative by tapping.
-                if (Convert.ToInt32(Quantity.Text) > 0)
+                // Decrementing stops below 1, so the quantity never goes negative by tapping.
+                if (Convert.ToDouble(Quantity.Text) >= 1)
                 {
-                    Quantity.Text = String.Format("{0:F0}", Convert.ToString(Convert.ToInt32(Quantity.Text) - 1));
+                    Quantity.Text = String.Format("{0:F0}", Convert.ToString(Convert.ToDouble(Quantity.Text) - 1));
                 }
             }
             else
