@@ -60,10 +60,12 @@ namespace RenveTra.Tests
                 var list = OpenTab(app, "ListPage");
                 var detail = OpenLine(app, list, "GB20261202", "5102");
                 var line = Lines(app, list)[0];
+                app.State.ExecuteProc(AppDriver.DB, "staff", "1234", "EIPGroupBuySetOut", "UpdComment", new object[] { "V002", "曼特寧 半磅", 5102, "GB20261202", "staff", 3, "香", line.OrderTimeOriginal });
                 Assert.Equal("1", app.State.ExecuteProc(AppDriver.DB, "staff", "1234", "EIPGroupBuySetOut", "CancelOneBookApp", new object[] { "GB20261202", 5102, long.Parse(line.OrderTimeOriginal) }));
                 app.Do(() => detail.ToolbarItems.Single().Command.Execute(null));
                 app.Alert("取消訂購失敗!");
                 Assert.Same(detail, Screen.Shown.Last());
+                Assert.Equal(new object[] { 3, "香" }, Comment(app, "GB20261202", 5102, line.OrderTimeOriginal));
             }
         }
 

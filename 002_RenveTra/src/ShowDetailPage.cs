@@ -203,20 +203,20 @@ namespace RenveTra
                             object[] versionParams = { 1001 };
                             object[] UserData = (object[])Xamarin.Forms.DependencyService.Get<FuncInterface>().CheckAppVersion(loginItem, "CheckAppVersion", versionParams, false);
                             int AppVersion = Convert.ToInt32(Convert.ToString(UserData[0]).Replace("TB", ""));
-                            if (AppVersion >= 20210813)
-                            {
-                                // The vendor comment is deleted before the booking is cancelled,
-                                // and the result of that call is not checked. If the cancel fails
-                                // afterwards, the comment is still gone.
-                                object[] wParams1 = { vendorId, Convert.ToInt32(fromRowCode), billNo, personId, orderTime };
-                                Xamarin.Forms.DependencyService.Get<FuncInterface>().GetXmlData2(owbsLoginItem, "DelVendorComment", wParams1, false, "EipVendor");
-                            }
 
                             sGroupBuyData = DependencyService.Get<FuncInterface>().GetXmlData(owbsLoginItem, "CancelOneBookApp", wParams, false, 0);
                             // Only the exact reply "1" counts as success; anything else, including
                             // an empty string, takes the failure branch.
                             if (sGroupBuyData == "1")
                             {
+                                if (AppVersion >= 20210813)
+                                {
+                                    // The vendor comment is deleted only after the booking is
+                                    // cancelled, so a refused cancel keeps it; the result of that
+                                    // call is not checked.
+                                    object[] wParams1 = { vendorId, Convert.ToInt32(fromRowCode), billNo, personId, orderTime };
+                                    Xamarin.Forms.DependencyService.Get<FuncInterface>().GetXmlData2(owbsLoginItem, "DelVendorComment", wParams1, false, "EipVendor");
+                                }
                                 // Subscribers are told before the page pops, so they can remove
                                 // the item from their list while this page is still on the stack.
                                 ProductDeleteed?.Invoke(this, oPsnOrderHistoryItem);
