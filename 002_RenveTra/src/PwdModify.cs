@@ -164,7 +164,18 @@ namespace RenveTra
                         // with oLogin and needs the new password.
                         LoginItem.Password = txtPwdNew.Text;
                         oLogin.Password = txtPwdNew.Text;
-                        await CheckVersion();
+                        try
+                        {
+                            await CheckVersion();
+                        }
+                        catch (Exception)
+                        {
+                            // The check failed, e.g. a version text that is not a number: as for an
+                            // error reply in CheckVersion, the user signs in again.
+                            UserDialogs.Instance.HideLoading();
+                            await DisplayAlert(AppResources.Warning, AppResources.CheckVer1, AppResources.Confirm);
+                            RenveTra.CurrRenveTra.ShowLoginPage();
+                        }
                         UserDialogs.Instance.HideLoading();
                         break;
                     }
