@@ -152,7 +152,7 @@ namespace RenveTra
                                 object[] paraObject = new object[] { "RenveTra", AzureKey.deviceToken, false };
                                 DependencyService.Get<FuncInterface>().UpdateDeviceToken(lii, "EipAppInfo", "UpdateDeviceToken", paraObject, false);
 
-                                DelayAction();
+                                await DelayAction();
 
                                 wbsLoginItem ltt = new wbsLoginItem();
                                 ltt = ChangeClass();
