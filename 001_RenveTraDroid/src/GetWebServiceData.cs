@@ -40,9 +40,9 @@ namespace RenveTra.Droid
         {
             object[] Flag = { false, false, "" };
 
+            CAPInteropService webservice = new CAPInteropService();
             try
             {
-                CAPInteropService webservice = new CAPInteropService();
                 webservice.Url = oLogin.Url + "/WebService/CAPInteropService.asmx";
 
                 byte[] WEB_B_PW = Encoding.UTF8.GetBytes("");
@@ -84,6 +84,10 @@ namespace RenveTra.Droid
                 Flag[1] = false;
                 Flag[2] = ex.ToString();
             }
+            finally
+            {
+                webservice.Dispose();
+            }
 
             return Flag;
         }
@@ -103,7 +107,7 @@ namespace RenveTra.Droid
             try
             {
                 webservice.Url = owbsLoginItem.Url + "/WebService/CAPInteropService.asmx";
-                byte[] WEB_B_PW = Encoding.UTF8.GetBytes(owbsLoginItem.Password);         //WEBSERVICE 密碼   '20130321
+                byte[] WEB_B_PW = Encoding.UTF8.GetBytes(owbsLoginItem.Password ?? "");         //WEBSERVICE 密碼   '20130321
                 string culture = Thread.CurrentThread.CurrentUICulture.ToString();
                 switch (culture)
                 {
@@ -154,7 +158,7 @@ namespace RenveTra.Droid
             try
             {
                 webservice.Url = owbsLoginItem.Url + "/WebService/CAPInteropService.asmx";
-                byte[] WEB_B_PW = Encoding.UTF8.GetBytes(owbsLoginItem.Password);         //WEBSERVICE 密碼   '20130321
+                byte[] WEB_B_PW = Encoding.UTF8.GetBytes(owbsLoginItem.Password ?? "");         //WEBSERVICE 密碼   '20130321
                 string culture = Thread.CurrentThread.CurrentUICulture.ToString();
                 switch (culture)
                 {
@@ -196,11 +200,11 @@ namespace RenveTra.Droid
         {
             int iRtnInfo=0;
 
+            CAPInteropService webservice = new CAPInteropService();
             try
             {
-                CAPInteropService webservice = new CAPInteropService();
                 webservice.Url = owbsLoginItem.Url + "/WebService/CAPInteropService.asmx";
-                byte[] WEB_B_PW = Encoding.UTF8.GetBytes(owbsLoginItem.Password);         //WEBSERVICE 密碼   
+                byte[] WEB_B_PW = Encoding.UTF8.GetBytes(owbsLoginItem.Password ?? "");         //WEBSERVICE 密碼   
                 string culture = Thread.CurrentThread.CurrentUICulture.ToString();
                 switch (culture)
                 {
@@ -220,6 +224,10 @@ namespace RenveTra.Droid
             catch (Exception)
             {
                 iRtnInfo = 0;
+            }
+            finally
+            {
+                webservice.Dispose();
             }
 
 
@@ -296,7 +304,7 @@ namespace RenveTra.Droid
             try
             {
                 webservice.Url = owbsLoginItem.Url + "/WebService/CAPInteropService.asmx";
-                byte[] WEB_B_PW = Encoding.UTF8.GetBytes(owbsLoginItem.Password);         //WEBSERVICE 密碼   '20130321
+                byte[] WEB_B_PW = Encoding.UTF8.GetBytes(owbsLoginItem.Password ?? "");         //WEBSERVICE 密碼   '20130321
                 string culture = Thread.CurrentThread.CurrentUICulture.ToString();
                 switch (culture)
                 {
@@ -340,7 +348,7 @@ namespace RenveTra.Droid
             try
             {
                 webservice.Url = owbsLoginItem.Url + "/WebService/CAPInteropService.asmx";
-                byte[] WEB_B_PW = Encoding.UTF8.GetBytes(owbsLoginItem.Password);         //WEBSERVICE 密碼   '20130321
+                byte[] WEB_B_PW = Encoding.UTF8.GetBytes(owbsLoginItem.Password ?? "");         //WEBSERVICE 密碼   '20130321
                 string culture = Thread.CurrentThread.CurrentUICulture.ToString();
                 switch (culture)
                 {
@@ -457,7 +465,7 @@ namespace RenveTra.Droid
             try
             {
                 webservice.Url = owbsLoginItem.Url + "/WebService/CAPInteropService.asmx";
-                byte[] WEB_B_PW = Encoding.UTF8.GetBytes(owbsLoginItem.Password);         //WEBSERVICE 密碼   '20130321
+                byte[] WEB_B_PW = Encoding.UTF8.GetBytes(owbsLoginItem.Password ?? "");         //WEBSERVICE 密碼   '20130321
 
                 string culture = Thread.CurrentThread.CurrentUICulture.ToString();
                 switch (culture)
@@ -500,7 +508,7 @@ namespace RenveTra.Droid
             try
             {
                 webservice.Url = owbsLoginItem.Url + "/WebService/CAPInteropService.asmx";
-                byte[] WEB_B_PW = Encoding.UTF8.GetBytes(owbsLoginItem.Password);         //WEBSERVICE 密碼   '20130321
+                byte[] WEB_B_PW = Encoding.UTF8.GetBytes(owbsLoginItem.Password ?? "");         //WEBSERVICE 密碼   '20130321
                 string culture = Thread.CurrentThread.CurrentUICulture.ToString();
                 switch (culture)
                 {
