@@ -44,7 +44,7 @@ namespace RenveTra
                 TextColor = Color.Gray,
                 FontSize = Device.GetNamedSize(NamedSize.Large,typeof(Label))
             };
-            var actIStackLayoutndGrid = new StackLayout
+            var indicatorLayout = new StackLayout
             {
                 Orientation = StackOrientation.Horizontal,
                 VerticalOptions = LayoutOptions.CenterAndExpand,
@@ -53,7 +53,7 @@ namespace RenveTra
                 Spacing = 10,
                 BackgroundColor = Color.Transparent
             };
-            var StackLayoutMain = new StackLayout
+            var labelLayout = new StackLayout
             {
                 Orientation = StackOrientation.Horizontal,
                 VerticalOptions = LayoutOptions.CenterAndExpand,
@@ -70,12 +70,12 @@ namespace RenveTra
                 VerticalOptions = LayoutOptions.CenterAndExpand,
                 HorizontalOptions = LayoutOptions.CenterAndExpand,
                 BackgroundColor = Color.Transparent,
-                Children= {actIStackLayoutndGrid}
+                Children= {indicatorLayout}
             };
-            actIStackLayoutndGrid.Children.Add(actInd);
-            StackLayoutMain.Children.Add(lbl);
-            MainContainer.Children.Add(actIStackLayoutndGrid);
-            MainContainer.Children.Add(StackLayoutMain);
+            indicatorLayout.Children.Add(actInd);
+            labelLayout.Children.Add(lbl);
+            MainContainer.Children.Add(indicatorLayout);
+            MainContainer.Children.Add(labelLayout);
             // iOS only. Modal pages open full screen instead of as a sheet.
             On<iOS>().SetModalPresentationStyle(UIModalPresentationStyle.FullScreen);
         }
@@ -136,7 +136,7 @@ namespace RenveTra
         public bool ConvertUri(string value)
         {
             if (Device.OS == TargetPlatform.iOS)
-                return Regex.IsMatch(value, @"^http(s)?://([\w-]+\.)+[\w-]+(/[\w- ./?%&=]*)?$");
+                return Regex.IsMatch(value, RegularExp.Url);
             else
                 return false;
         }

@@ -14,15 +14,15 @@ namespace RenveTra
 		/// </summary>
 		public BuyDetailItemCell()
 		{
-			Image headImage = new Image() //头像
+			Image picImage = new Image() //图片
 			{
 
 			};
 			// The image is bound through NoCacheConverter, so the picture path is not taken
 			// straight from the model but passes through that converter first.
-			headImage.SetBinding(Image.SourceProperty, new Binding("PicFullName", converter: new NoCacheConverter())); //源
-			headImage.WidthRequest = 100;
-			headImage.HeightRequest = 100;
+			picImage.SetBinding(Image.SourceProperty, new Binding("PicFullName", converter: new NoCacheConverter())); //源
+			picImage.WidthRequest = 100;
+			picImage.HeightRequest = 100;
 
 			Label bodyLabel = new Label() //商品描述
 			{
@@ -46,9 +46,9 @@ namespace RenveTra
 			starImageLabel.TextColor = Color.Orange;
 			starImageLabel.SetBinding(Label.TextProperty, "StarImage");
 
-			// This grid holds only the score value, in its Auto column. It is nested in grid_font
+			// This grid holds only the score value, in its Auto column. It is nested in grid_score
 			// so the value comes straight after the localized score caption.
-			Grid grid_specialText = new Grid() //积分
+			Grid grid_star = new Grid() //积分
 			{
 				ColumnDefinitions =
 				{
@@ -57,9 +57,9 @@ namespace RenveTra
 				},
 
 			};
-			grid_specialText.Children.Add(starImageLabel, 0, 0);
+			grid_star.Children.Add(starImageLabel, 0, 0);
 
-			Grid grid_font = new Grid() //积分
+			Grid grid_score = new Grid() //积分
 			{
 				ColumnDefinitions =
 				{
@@ -68,8 +68,8 @@ namespace RenveTra
 				},
 
 			};
-			grid_font.Children.Add(starTextLabel, 0, 0);
-			grid_font.Children.Add(grid_specialText, 1, 0);
+			grid_score.Children.Add(starTextLabel, 0, 0);
+			grid_score.Children.Add(grid_star, 1, 0);
 
 			Label summaryTextLabel = new Label() //拼购简介文本
 			{
@@ -163,7 +163,7 @@ namespace RenveTra
 				Orientation = StackOrientation.Vertical,
 				HorizontalOptions = LayoutOptions.Start,
 				 Spacing=3,
-				Children = {grid_font, gridSummary,grid_price,grid_qty}
+				Children = {grid_score, gridSummary,grid_price,grid_qty}
 			};
 
 			Label totalTextLabel = new Label() //总价
@@ -191,17 +191,17 @@ namespace RenveTra
 				Children = { totalTextLabel, totalLabel }
 			};
 
-			Image vipImage = new Image() //vip图片
+			Image buyImage = new Image() //购买图片
 			{
 				WidthRequest = 25,
 				HeightRequest = 25
 			};
-			vipImage.SetBinding(Image.SourceProperty, "BuyPng");
+			buyImage.SetBinding(Image.SourceProperty, "BuyPng");
 
-			// With star widths of 16:2, the description gets 8/9 of the row width and the VIP
+			// With star widths of 16:2, the description gets 8/9 of the row width and the bought
 			// badge gets 1/9. For example, 270 units of width split into 240 and 30, which leaves
 			// room for the 25-unit image.
-			Grid grid_vip = new Grid() //商品描述及vip图片
+			Grid grid_prodName = new Grid() //商品描述及购买图片
 			{
 				ColumnDefinitions =
 				{
@@ -210,14 +210,14 @@ namespace RenveTra
 				},
 
 			};
-			grid_vip.Children.Add(bodyLabel, 0, 0); //商品描述
-			grid_vip.Children.Add(vipImage, 1, 0); //vip图片
+			grid_prodName.Children.Add(bodyLabel, 0, 0); //商品描述
+			grid_prodName.Children.Add(buyImage, 1, 0); //购买图片
 
 			StackLayout rightStackLayout = new StackLayout
 			{
 				Orientation = StackOrientation.Vertical,
 				
-				Children = {grid_vip, stackLayout,stackTotalLayout}
+				Children = {grid_prodName, stackLayout,stackTotalLayout}
 			};
 
 			// The 100x100 image and the text column sit side by side, with 10 units of padding on
@@ -228,7 +228,7 @@ namespace RenveTra
 				 Orientation=StackOrientation.Horizontal,
 				HorizontalOptions = LayoutOptions.StartAndExpand,
 				Children = {
-					headImage,rightStackLayout
+					picImage,rightStackLayout
 				}
 			};
 			View = rootLayout; //整个cell布局的内容

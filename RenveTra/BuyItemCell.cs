@@ -13,13 +13,13 @@ namespace RenveTra
 		/// </summary>
 		public BuyItemCell()
 		{
-			Image headImage = new Image() //头像
+			Image picImage = new Image() //图片
 			{
 
 			};
-			headImage.SetBinding(Image.SourceProperty, new Binding("PicFullName", converter: new NoCacheConverter())); //源
-			headImage.WidthRequest = 100;
-			headImage.HeightRequest = 100;
+			picImage.SetBinding(Image.SourceProperty, new Binding("PicFullName", converter: new NoCacheConverter())); //源
+			picImage.WidthRequest = 100;
+			picImage.HeightRequest = 100;
 
 			Image isHotImage = new Image() //热门图片
 			{
@@ -52,7 +52,7 @@ namespace RenveTra
 			};
 			subLabel.SetBinding(Label.TextProperty, "PatternName");
 
-			Label textLabel1 = new Label() //已拼文本
+			Label totalPsnTextLabel = new Label() //已拼文本
 			{
 				FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
 				VerticalTextAlignment = TextAlignment.Start,
@@ -60,7 +60,7 @@ namespace RenveTra
 				TextColor = Color.Gray,
 				Text=AppResources.TotalCount
 			};
-			Label numLabel1 = new Label() //已拼数量
+			Label totalPsnLabel = new Label() //已拼数量
 			{
 				FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
 				FontAttributes = FontAttributes.Bold,
@@ -68,9 +68,9 @@ namespace RenveTra
 				HorizontalTextAlignment = TextAlignment.Start,
 				TextColor = Color.FromHex("ffa000")
 			};
-			numLabel1.SetBinding(Label.TextProperty, "TotalPsn");
+			totalPsnLabel.SetBinding(Label.TextProperty, "TotalPsn");
 
-			Label textLabel2 = new Label() //总数文本
+			Label totalQtyTextLabel = new Label() //总数文本
 			{
 				FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
 				VerticalTextAlignment = TextAlignment.Start,
@@ -78,7 +78,7 @@ namespace RenveTra
 				TextColor = Color.Gray,
 				Text=AppResources.PeopleSlash
 			};
-			Label numLabel2 = new Label() //总数
+			Label totalQtyLabel = new Label() //总数
 			{
 				FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
 				FontAttributes = FontAttributes.Bold,
@@ -86,9 +86,9 @@ namespace RenveTra
 				HorizontalTextAlignment = TextAlignment.Start,
 				TextColor = Color.FromHex("ffa000")
 			};
-			numLabel2.SetBinding(Label.TextProperty, "TotalQty");
+			totalQtyLabel.SetBinding(Label.TextProperty, "TotalQty");
 
-			Label textLabel3 = new Label() //数量文本
+			Label eachTextLabel = new Label() //数量文本
 			{
 				FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
 				VerticalTextAlignment = TextAlignment.Start,
@@ -99,10 +99,10 @@ namespace RenveTra
 			StackLayout finishQtyLayout = new StackLayout //已拼人了/总数
 			{
 				Orientation = StackOrientation.Horizontal,
-				Children = { textLabel1, numLabel1, textLabel2, numLabel2, textLabel3 }
+				Children = { totalPsnTextLabel, totalPsnLabel, totalQtyTextLabel, totalQtyLabel, eachTextLabel }
 			};
 
-			Image isYShowImage = new Image() //自提单领赠品图片
+			Image storeBuyImage = new Image() //自提单领赠品图片
 			{
 				Source = ImageSource.FromFile("StoreBuyFlag.png"),
 				HorizontalOptions = LayoutOptions.Start,
@@ -111,7 +111,7 @@ namespace RenveTra
 			};
 			// The store-pickup image and alreadyLabel both bind visibility to StoreBuyFlag, so
 			// they show and hide together.
-			isYShowImage.SetBinding(Image.IsVisibleProperty, "StoreBuyFlag"); //源
+			storeBuyImage.SetBinding(Image.IsVisibleProperty, "StoreBuyFlag"); //源
 
 			Label alreadyLabel = new Label() //自提单领赠品文本
 			{
@@ -133,44 +133,44 @@ namespace RenveTra
 			};
 			timeTextLabel.SetBinding(Label.TextProperty, "CountDown");
 
-			Label timeYearLabel = new Label() //倒计时单位
+			Label timeUnitsLabel = new Label() //倒计时单位
 			{
 				FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label)),
 				VerticalTextAlignment = TextAlignment.End,
 				HorizontalTextAlignment = TextAlignment.Start,
 				TextColor = Color.Gray
 			};
-			timeYearLabel.SetBinding(Label.TextProperty, "CountDownUnits");
+			timeUnitsLabel.SetBinding(Label.TextProperty, "CountDownUnits");
 
 			// Columns are in star ratios 3:6:1:1:1. Out of a 120-unit width, the image gets 30,
 			// the text 60 and each of the three narrow columns 10. Rows are in ratios 20:25:25.
-			Grid countDownLayout = new Grid(){
+			Grid cellLayout = new Grid(){
 				Padding=new Thickness(5,5,5,5),
 			};
-			countDownLayout.ColumnDefinitions.Add (new ColumnDefinition { Width=new GridLength(3, GridUnitType.Star) });
-			countDownLayout.ColumnDefinitions.Add (new ColumnDefinition { Width=new GridLength(6, GridUnitType.Star) });
-			countDownLayout.ColumnDefinitions.Add (new ColumnDefinition { Width=new GridLength(1, GridUnitType.Star) });
-			countDownLayout.ColumnDefinitions.Add (new ColumnDefinition { Width=new GridLength(1, GridUnitType.Star) });
-			countDownLayout.ColumnDefinitions.Add (new ColumnDefinition { Width=new GridLength(1, GridUnitType.Star) });
-			countDownLayout.RowDefinitions.Add (new RowDefinition { Height=new GridLength(20, GridUnitType.Star) });
-			countDownLayout.RowDefinitions.Add (new RowDefinition { Height=new GridLength(25, GridUnitType.Star) });
-			countDownLayout.RowDefinitions.Add (new RowDefinition { Height=new GridLength(25, GridUnitType.Star) });
+			cellLayout.ColumnDefinitions.Add (new ColumnDefinition { Width=new GridLength(3, GridUnitType.Star) });
+			cellLayout.ColumnDefinitions.Add (new ColumnDefinition { Width=new GridLength(6, GridUnitType.Star) });
+			cellLayout.ColumnDefinitions.Add (new ColumnDefinition { Width=new GridLength(1, GridUnitType.Star) });
+			cellLayout.ColumnDefinitions.Add (new ColumnDefinition { Width=new GridLength(1, GridUnitType.Star) });
+			cellLayout.ColumnDefinitions.Add (new ColumnDefinition { Width=new GridLength(1, GridUnitType.Star) });
+			cellLayout.RowDefinitions.Add (new RowDefinition { Height=new GridLength(20, GridUnitType.Star) });
+			cellLayout.RowDefinitions.Add (new RowDefinition { Height=new GridLength(25, GridUnitType.Star) });
+			cellLayout.RowDefinitions.Add (new RowDefinition { Height=new GridLength(25, GridUnitType.Star) });
 
 			// The image spans all three rows of column 0. The name, pattern and counts each take
 			// one row of column 1.
-			countDownLayout.Children.Add(headImage, 0, 1, 0, 3);
-			countDownLayout.Children.Add(bodyLabel, 1, 2, 0, 1);
-			countDownLayout.Children.Add(subLabel, 1, 2, 1, 2);
-			countDownLayout.Children.Add(finishQtyLayout, 1, 2, 2, 3);
+			cellLayout.Children.Add(picImage, 0, 1, 0, 3);
+			cellLayout.Children.Add(bodyLabel, 1, 2, 0, 1);
+			cellLayout.Children.Add(subLabel, 1, 2, 1, 2);
+			cellLayout.Children.Add(finishQtyLayout, 1, 2, 2, 3);
 			// The hot icon and the pickup text share columns 3–4, in rows 0 and 1. The countdown
 			// value spans columns 2–3 in the last row, and its units go in column 4. Changing the
 			// column count moves these spans.
-			countDownLayout.Children.Add(alreadyLabel, 3, 5, 1, 2);
-			countDownLayout.Children.Add(isHotImage, 3, 5, 0, 1);
-			countDownLayout.Children.Add(timeTextLabel, 2, 4, 2, 3);
-			countDownLayout.Children.Add(timeYearLabel, 4, 5, 2, 3);
+			cellLayout.Children.Add(alreadyLabel, 3, 5, 1, 2);
+			cellLayout.Children.Add(isHotImage, 3, 5, 0, 1);
+			cellLayout.Children.Add(timeTextLabel, 2, 4, 2, 3);
+			cellLayout.Children.Add(timeUnitsLabel, 4, 5, 2, 3);
 
-			View = countDownLayout;
+			View = cellLayout;
 		}
 
 

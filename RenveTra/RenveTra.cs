@@ -90,18 +90,18 @@ namespace RenveTra
         /// </summary>
         async Task GetEntryValue()
         {
-            wbsLoginItem objClass = await DependencyService.Get<FuncInterface>().GetParaLogin("oLoginItemDB.xml");
+            wbsLoginItem savedLogin = await DependencyService.Get<FuncInterface>().GetParaLogin("oLoginItemDB.xml");
 
-            LoginItem.Url = objClass.Url;
-            LoginItem.DBName = objClass.DBName;
-            LoginItem.Account = objClass.Account;
-            LoginItem.Password = objClass.Password;
-            LoginItem.PassKeep = objClass.PassKeep;
-            LoginItem.IsPass = objClass.IsPass;
+            LoginItem.Url = savedLogin.Url;
+            LoginItem.DBName = savedLogin.DBName;
+            LoginItem.Account = savedLogin.Account;
+            LoginItem.Password = savedLogin.Password;
+            LoginItem.PassKeep = savedLogin.PassKeep;
+            LoginItem.IsPass = savedLogin.IsPass;
 
             // bIsPass mirrors IsPass exactly, so a saved record with IsPass false sends the user
             // to the sign-in page.
-            if (objClass.IsPass)
+            if (savedLogin.IsPass)
             {     
                 bIsPass = true;
             }
@@ -122,25 +122,25 @@ namespace RenveTra
         {
             var stackView = new StackLayout() { Orientation = StackOrientation.Vertical };
                         
-            var l_dt_bcdate_posd_name = new Label
+            var personNameTextLabel = new Label
             {
                 FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label)),
                 TextColor = Color.Black,
                 Text = AppResources.BuyPerson,
             };
 
-            var l_dt_bcdate_posd = new Label
+            var personNameLabel = new Label
             {
                 FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label)),
                 TextColor = Color.Black,
                 LineBreakMode = LineBreakMode.TailTruncation
             };
-            l_dt_bcdate_posd.SetBinding(Label.TextProperty, "PersonName");
+            personNameLabel.SetBinding(Label.TextProperty, "PersonName");
 
 
             // The Auto column sizes to the caption and the Star column takes the rest, so values
             // line up after their captions.
-            Grid l_dt_bcdate_posd_obj = new Grid
+            Grid personNameGrid = new Grid
             {
                 ColumnDefinitions =
                 {
@@ -148,24 +148,24 @@ namespace RenveTra
 					new ColumnDefinition { Width = new GridLength( 1, GridUnitType.Star ) } // width *
 				}
             };
-            l_dt_bcdate_posd_obj.Children.Add(l_dt_bcdate_posd_name, 0, 0);
-            l_dt_bcdate_posd_obj.Children.Add(l_dt_bcdate_posd, 1, 0);
+            personNameGrid.Children.Add(personNameTextLabel, 0, 0);
+            personNameGrid.Children.Add(personNameLabel, 1, 0);
 
-            var l_fr_measureqty_name = new Label
+            var scoreTextLabel = new Label
             {
                 FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label)),
                 TextColor = Color.Black,
                 Text = AppResources.Score,
             };
-            var l_fr_measureqty = new Label
+            var scoreLabel = new Label
             {
                 FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label)),
                 TextColor = Color.Black,
                 LineBreakMode = LineBreakMode.TailTruncation
             };
-            l_fr_measureqty.SetBinding(Label.TextProperty, "Score");
+            scoreLabel.SetBinding(Label.TextProperty, "Score");
 
-            Grid l_fr_measureqty_obj = new Grid
+            Grid scoreGrid = new Grid
             {
                 ColumnDefinitions =
                 {
@@ -173,25 +173,25 @@ namespace RenveTra
 					new ColumnDefinition { Width = new GridLength( 1, GridUnitType.Star ) } // width *
 				}
             };
-            l_fr_measureqty_obj.Children.Add(l_fr_measureqty_name, 0, 0);
-            l_fr_measureqty_obj.Children.Add(l_fr_measureqty, 1, 0);
+            scoreGrid.Children.Add(scoreTextLabel, 0, 0);
+            scoreGrid.Children.Add(scoreLabel, 1, 0);
 
 
-            var l_dt_bcdate_posd_red_name = new Label
+            var commentTextLabel = new Label
             {
                 FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label)),
                 TextColor = Color.Black,
                 Text = AppResources.Comment,
             };
-            var l_dt_bcdate_posd_red = new Label
+            var commentLabel = new Label
             {
                 FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label)),
                 TextColor = Color.Black,
                 LineBreakMode = LineBreakMode.WordWrap
             };
-            l_dt_bcdate_posd_red.SetBinding(Label.TextProperty, "Comment");
+            commentLabel.SetBinding(Label.TextProperty, "Comment");
 
-            Grid l_dt_bcdate_posd_red_obj = new Grid
+            Grid commentGrid = new Grid
             {
                 ColumnDefinitions =
                 {
@@ -199,13 +199,13 @@ namespace RenveTra
 					new ColumnDefinition { Width = new GridLength( 1, GridUnitType.Star ) } // width *
 				}
             };
-            l_dt_bcdate_posd_red_obj.Children.Add(l_dt_bcdate_posd_red_name, 0, 0);
-            l_dt_bcdate_posd_red_obj.Children.Add(l_dt_bcdate_posd_red, 1, 0);
+            commentGrid.Children.Add(commentTextLabel, 0, 0);
+            commentGrid.Children.Add(commentLabel, 1, 0);
 
             stackView.HorizontalOptions = LayoutOptions.Start;
-            stackView.Children.Add(l_dt_bcdate_posd_obj);
-            stackView.Children.Add(l_fr_measureqty_obj);
-            stackView.Children.Add(l_dt_bcdate_posd_red_obj);
+            stackView.Children.Add(personNameGrid);
+            stackView.Children.Add(scoreGrid);
+            stackView.Children.Add(commentGrid);
 
             var frame = new Frame();
             // The grey frame shows only through this 1.5 top and bottom padding because the stack

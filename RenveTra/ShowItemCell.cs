@@ -7,12 +7,12 @@ namespace RenveTra
         public ShowItemCell()
         {
             //图片不缓存的方式
-            var content = new Image();
-            content.SetBinding(Image.SourceProperty, new Binding("PicFullName", BindingMode.Default, new NoCacheConverter()));
+            var image = new Image();
+            image.SetBinding(Image.SourceProperty, new Binding("PicFullName", BindingMode.Default, new NoCacheConverter()));
             // Fixed 100 by 100 size keeps every row the same height whatever the picture's
             // proportions.
-            content.WidthRequest = 100;
-            content.HeightRequest = 100;
+            image.WidthRequest = 100;
+            image.HeightRequest = 100;
 
             var labTitle = new Label
             {
@@ -65,13 +65,13 @@ namespace RenveTra
                 TextColor = Color.FromHex("ffa000"),
             };
             labmoney.SetBinding(Label.TextProperty, "Money");
-            var labordertimeM = new Label
+            var labordertime = new Label
             {
                 FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label)),
                 VerticalTextAlignment = TextAlignment.End,
                 TextColor = Color.Black,
             };
-            labordertimeM.SetBinding(Label.TextProperty, "OrderTime");
+            labordertime.SetBinding(Label.TextProperty, "OrderTime");
             var labfinT = new Label
             {
                 FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label)),
@@ -97,31 +97,31 @@ namespace RenveTra
             // Order time sits above the finish time in one auto column, with the finish time in
             // the accent colour like the total.
             Grid gridT = new Grid { ColumnDefinitions = { new ColumnDefinition { Width = GridLength.Auto }, }, RowSpacing = 3, };
-            gridT.Children.Add(labordertimeM, 0, 0);
+            gridT.Children.Add(labordertime, 0, 0);
             gridT.Children.Add(labfinT, 0, 1);
 
-            var vbInPay = new StackLayout
+            var infoLayout = new StackLayout
             {
                 Children = { gridV, gridQ, gridT },
                 Spacing = 3,
                 Orientation = StackOrientation.Vertical,
             };
 
-            var hbTop = new StackLayout
+            var textLayout = new StackLayout
             {
                 Padding = new Thickness(0, 10, 0, 10),
-                Children = { labTitle, vbInPay },
+                Children = { labTitle, infoLayout },
                 Orientation = StackOrientation.Vertical
             };
 
-            var hbTop2 = new StackLayout
+            var rowLayout = new StackLayout
             {
                 Padding = new Thickness(10, 0, 10, 0),
-                Children = { content, hbTop },
+                Children = { image, textLayout },
                 Orientation = StackOrientation.Horizontal
             };
 
-            View = hbTop2;
+            View = rowLayout;
         }
 
         /// <summary>
