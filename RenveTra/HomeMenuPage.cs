@@ -21,7 +21,7 @@ namespace RenveTra
         public HomeMenuPage()
         {
             Title = "Menu";
-            Icon = (FileImageSource)"menu.png";
+            Icon = "menu.png";
             Padding = new Thickness(10, 20);
 
             var logoImage = new Image();
@@ -29,10 +29,10 @@ namespace RenveTra
             ContentPage AboutPage;
 
 
-            string ut = DependencyService.Get<FuncInterface>().GetCurrentCultureInfo().ToString();
+            string culture = DependencyService.Get<FuncInterface>().GetCurrentCultureInfo();
 
 
-            switch (ut)
+            switch (culture)
             {
 
                 case "zh-TW":
@@ -65,7 +65,7 @@ namespace RenveTra
                 new MenuItem
                 {
                     MenuTitle = AppResources.BuyPage,
-                    MenuIcon = (FileImageSource)"buy.png",
+                    MenuIcon = "buy.png",
                     MenuPage = () => new TabPage("BuyPage"),
                     MenuTag = "BuyPage"
                 },
@@ -73,7 +73,7 @@ namespace RenveTra
                 new MenuItem
                 {
                     MenuTitle = AppResources.ListPage,
-                    MenuIcon = (FileImageSource)"list.png",
+                    MenuIcon = "list.png",
                     MenuPage = () => new TabPage("ListPage"),
                     MenuTag = "ListPage"
                 },
@@ -81,7 +81,7 @@ namespace RenveTra
                 new MenuItem
                 {
                     MenuTitle = AppResources.HistPage,
-                    MenuIcon = (FileImageSource)"hist.png",
+                    MenuIcon = "hist.png",
                     MenuPage = () => new TabPage("HistPage"),
                     MenuTag = "HistPage"
                 },
@@ -89,7 +89,7 @@ namespace RenveTra
                 new MenuItem
                  {
                     MenuTitle = AppResources.PwdModify,
-                    MenuIcon = (FileImageSource)"PwdModify.png",
+                    MenuIcon = "PwdModify.png",
                     MenuPageNoTab = () => new PwdModify(),
                     MenuTag = "PwdModify"
                 },
@@ -97,7 +97,7 @@ namespace RenveTra
                 new MenuItem
                 {
                     MenuTitle = AppResources.AboutPage,
-                    MenuIcon = (FileImageSource)"about.png",
+                    MenuIcon = "about.png",
                     MenuPageNoTab = () => AboutPage,
                     MenuTag = "AboutPage"
                 },
@@ -105,7 +105,7 @@ namespace RenveTra
                 new MenuItem
                 {
                     MenuTitle = AppResources.Logout,
-                    MenuIcon = (FileImageSource)"logout.png",
+                    MenuIcon = "logout.png",
                     MenuTag = "Logout"
                 },
             };
@@ -138,35 +138,33 @@ namespace RenveTra
                             break;
                         case "PwdModify":
                         case "AboutPage":  
-                            var newxPage = selectedItem.MenuPageNoTab();
-                            OnMenuSelectNoTab(newxPage);
+                            var noTabPage = selectedItem.MenuPageNoTab();
+                            OnMenuSelectNoTab(noTabPage);
                             break;
                         // The logout item has no page factory and is handled only through its tag.
                         case "Logout":
                             {
-                                wbsLoginItem lii = new wbsLoginItem();
-                                lii = ChangeClass();
+                                wbsLoginItem tokenLogin = ChangeClass();
 
                                 // The device token is unregistered first, while the saved login is
                                 // still current.
                                 object[] paraObject = new object[] { "RenveTra", AzureKey.deviceToken, false };
-                                DependencyService.Get<FuncInterface>().UpdateDeviceToken(lii, "EipAppInfo", "UpdateDeviceToken", paraObject, false);
+                                DependencyService.Get<FuncInterface>().UpdateDeviceToken(tokenLogin, "EipAppInfo", "UpdateDeviceToken", paraObject, false);
 
                                 await DelayAction();
 
-                                wbsLoginItem ltt = new wbsLoginItem();
-                                ltt = ChangeClass();
+                                wbsLoginItem logoutLogin = ChangeClass();
                                 // When the password is kept, only the auto-login flag is cleared,
                                 // in both the saved copy and the in-memory LoginItem, so the next
                                 // start still shows sign-in.
-                                if (ltt.PassKeep == true)
+                                if (logoutLogin.PassKeep == true)
                                 {
-                                    ltt.IsPass = false;
+                                    logoutLogin.IsPass = false;
                                     LoginItem.IsPass = false;
                                 }
                                 // The login state is written before Logout so the sign-in page
                                 // reads the updated values.
-                                await DependencyService.Get<FuncInterface>().WriteParaLogin(ltt);
+                                await DependencyService.Get<FuncInterface>().WriteParaLogin(logoutLogin);
 
                                 RenveTra.CurrRenveTra.Logout(0);
                             }
@@ -195,9 +193,7 @@ namespace RenveTra
             if (LoginItem.PassKeep == false)
             {
                 LoginItem.Password = "";
-                wbsLoginItem ltt = new wbsLoginItem();
-                ltt = ChangeClass();
-                await DependencyService.Get<FuncInterface>().WriteParaLogin(ltt);
+                await DependencyService.Get<FuncInterface>().WriteParaLogin(ChangeClass());
             }
         }
 

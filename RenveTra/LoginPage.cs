@@ -25,7 +25,7 @@ namespace RenveTra
                 HorizontalOptions = LayoutOptions.Start
             };
             // Any culture other than zh-CN falls back to the traditional-Chinese logo.
-            switch (DependencyService.Get<FuncInterface>().GetCurrentCultureInfo().ToString())
+            switch (DependencyService.Get<FuncInterface>().GetCurrentCultureInfo())
             {
                 case "zh-TW":
                     large_logo.Source = ImageSource.FromFile("title_CHT.png");
@@ -207,8 +207,7 @@ namespace RenveTra
                                     BasePage.iDbversion = Convert.ToInt32(oRt[1]);
                                     await DependencyService.Get<FuncInterface>().WriteParaLogin(oLogin);
 
-                                    wbsLoginItem ItemDevice = new wbsLoginItem();
-                                    ItemDevice = ChangeClass();
+                                    wbsLoginItem ItemDevice = ChangeClass();
                                     // Registers the push token under the app name. The call is not
                                     // awaited, and its result is not checked before navigating.
                                     object[] oPrmDevice = { "RenveTra", AzureKey.deviceToken, true };
@@ -263,7 +262,7 @@ namespace RenveTra
                     {
                         // Splits on each newline character separately and shows only the first
                         // line. If the error text starts with a newline, that first line is empty.
-                        string[] errorarr = error.Split(Convert.ToString(Environment.NewLine).ToCharArray());
+                        string[] errorarr = error.Split(Environment.NewLine.ToCharArray());
                         await DisplayAlert(AppResources.Warning, errorarr[0], AppResources.Confirm);
                         CurrRenveTra.ShowLoginPage();
                     }

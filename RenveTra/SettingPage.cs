@@ -100,7 +100,7 @@ namespace RenveTra
             grid.Children.Add(idEntry, 1, 2);
             grid.Children.Add(passEntry, 1, 3);
 
-            var grid2 = new Grid
+            var passSwitchGrid = new Grid
             {
                 ColumnDefinitions =
                 {
@@ -109,14 +109,14 @@ namespace RenveTra
                 }
             };
 
-            grid2.Children.Add(passSwitchLabel, 0, 1);
-            grid2.Children.Add(PWAutoSwitch, 1, 1);
+            passSwitchGrid.Children.Add(passSwitchLabel, 0, 1);
+            passSwitchGrid.Children.Add(PWAutoSwitch, 1, 1);
 
             var loginStack = new StackLayout
             {
                 Padding = 20,
                 Orientation = StackOrientation.Vertical,
-                Children = { grid, grid2, }
+                Children = { grid, passSwitchGrid, }
             };
 
             var contentView = new Frame
@@ -157,10 +157,7 @@ namespace RenveTra
                 // must read LoginItem themselves, which is already updated above.
                 LoginSetting?.Invoke(this, new wbsLoginItem());
 
-                wbsLoginItem theLoginParaItem = new wbsLoginItem();
-                // Only the item returned by ChangeClass is used; the instance created on the line
-                // above is discarded.
-                theLoginParaItem = ChangeClass();
+                wbsLoginItem theLoginParaItem = ChangeClass();
                 // Blanking happens on the copy being written, not on LoginItem, so only local
                 // storage loses the password.
                 if (!LoginItem.PassKeep)
