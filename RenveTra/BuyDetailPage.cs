@@ -88,7 +88,7 @@ namespace RenveTra
                 this.oEipGroupBuyDetail = (List<EipGroupBuyDetail>)xs.Deserialize(tr);
 
                 //TB後的數字才是實際的版號
-                int ii = Convert.ToInt32((Convert.ToString(((object[])DependencyService.Get<FuncInterface>().CheckAppVersion(this.owbsLoginItem, "CheckAppVersion", new object[] { 1001 }, false))[0]).Replace("TB", "")));
+                int iServer = Convert.ToInt32((Convert.ToString(((object[])DependencyService.Get<FuncInterface>().CheckAppVersion(this.owbsLoginItem, "CheckAppVersion", new object[] { 1001 }, false))[0]).Replace("TB", "")));
                 for (int i = 0; i < this.oEipGroupBuyDetail.Count; i++)
                 {
 
@@ -109,7 +109,7 @@ namespace RenveTra
                     string sTotalAmount = Convert.ToString(Convert.ToDouble(this.oEipGroupBuyDetail[i].Price) * Convert.ToDouble(this.oEipGroupBuyDetail[i].Quantity));
                     // Below 20210813 the rows are built with score 0 and empty RowCode and
                     // VendorId, so no stars are drawn for them later.
-                    if (ii < 20210813)
+                    if (iServer < 20210813)
                     {
                         this.xProduct.Add(new EipGroupBuyDetailItem(sPicFullName,
                                                                     this.oEipGroupBuyDetail[i].ProdName,
@@ -279,7 +279,7 @@ namespace RenveTra
                 , WidthRequest = 110
             };
 
-            Label lbCaptionTotalPsn = new Label()
+            Label lbTotalPsn = new Label()
             {
                 FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label)),
                 VerticalOptions = LayoutOptions.EndAndExpand,
@@ -301,7 +301,7 @@ namespace RenveTra
                 Orientation = StackOrientation.Horizontal,
                 Children =
                 {
-                    lbCaptionTotalPsn,
+                    lbTotalPsn,
                     lbPeopleCaption
                 }
             };
@@ -318,7 +318,7 @@ namespace RenveTra
                 }
             };
 
-            StackLayout stlWhiteLine = new StackLayout()
+            StackLayout stlSeparator = new StackLayout()
             {
                 BackgroundColor = Color.FromHex("ffa000"),
                 WidthRequest = 2,
@@ -333,7 +333,7 @@ namespace RenveTra
                 WidthRequest = 80,
                 Children =
                 {
-                    stlWhiteLine,
+                    stlSeparator,
                     stlPersonInfo
                 }
             };
@@ -516,11 +516,11 @@ namespace RenveTra
                 }
             }
 
-            DataTemplate example = new DataTemplate(typeof(BuyDetailItemCell));
+            DataTemplate cellTemplate = new DataTemplate(typeof(BuyDetailItemCell));
 
             ListView listView = new ListView();
             listView.ItemsSource = this.xProduct;
-            listView.ItemTemplate = example;
+            listView.ItemTemplate = cellTemplate;
 
             // Selection is cleared right away so the same product can be opened again; OpenFlag
             // stops a second OrderPage from opening while the push is still running.
@@ -535,19 +535,18 @@ namespace RenveTra
                     {
                         this.OpenFlag = true;
 
-                        OrderPage p = new OrderPage(this.owbsLoginItem, obj, oCanOrderListItem.GroupBuyName);
+                        OrderPage orderPage = new OrderPage(this.owbsLoginItem, obj, oCanOrderListItem.GroupBuyName);
 
-                        await Navigation.PushAsync(p);
+                        await Navigation.PushAsync(orderPage);
 
                         // The handler is attached after PushAsync returns, so OrderPage cannot
                         // report through it before that point. A new OrderPage is made and
                         // subscribed on every open.
-                        p.ProductOrdered += this.OnIProductDetailOrdered;
+                        orderPage.ProductOrdered += this.OnProductDetailOrdered;
 
                         // OpenFlag is cleared once the push finishes, not when the order page
                         // closes, so OnDisappearing sees false while OrderPage is on screen.
                         this.OpenFlag = false;
-                        p = null;
                     }
                 }
             });
@@ -557,7 +556,7 @@ namespace RenveTra
             this.RelContent = new RelativeLayout();
 
             // The list fills the layout as its first child; the floating submit button is added
-            // later as the second, and the count check in OnIProductDetailOrdered depends on that.
+            // later as the second, and the count check in OnProductDetailOrdered depends on that.
             this.RelContent.Children.Add(listView,
                                          Constraint.Constant(0),
                                          Constraint.Constant(0),
@@ -600,7 +599,7 @@ namespace RenveTra
         /// Called by OrderPage with the edited row; it updates both lists at the same index and
         /// shows the submit button once any quantity is above zero.
         /// </summary>
-        private void OnIProductDetailOrdered(object sender, EipGroupBuyDetailItem oEipGroupBuyDetailItem)
+        private void OnProductDetailOrdered(object sender, EipGroupBuyDetailItem oEipGroupBuyDetailItem)
         {
             this.bBuyFlag = false;
 
@@ -681,7 +680,7 @@ namespace RenveTra
             }//if (index != -1)
 
 
-        }//private void OnIProductDetailOrdered(object sender, EipGroupBuyDetailItem oEipGroupBuyDetailItem)
+        }//private void OnProductDetailOrdered(object sender, EipGroupBuyDetailItem oEipGroupBuyDetailItem)
 
         /// <summary>
         /// Shows a notice when the page leaves with quantities still entered. Pushing OrderPage

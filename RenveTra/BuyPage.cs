@@ -43,13 +43,13 @@ namespace RenveTra
             // result holds, in order, success, whether to show a message, and the message text.
             var result = (object[])await Task.Run(() => Login());
 
-            bool flag = Convert.ToBoolean(result[0]);
-            bool showFlag = Convert.ToBoolean(result[1]);
-            string msgFlag = Convert.ToString(result[2]);
+            bool loginResult = Convert.ToBoolean(result[0]);
+            bool systemCheck = Convert.ToBoolean(result[1]);
+            string error = Convert.ToString(result[2]);
 
             // The stored pass flag is kept only when the login succeeded and the user chose to
             // keep the password; otherwise it is cleared, both here and on LoginItem.
-            if (flag == true && oLogin.PassKeep == true)
+            if (loginResult == true && oLogin.PassKeep == true)
             {
                 oLogin.IsPass = true;
                 LoginItem.IsPass = true;
@@ -65,7 +65,7 @@ namespace RenveTra
             await DependencyService.Get<FuncInterface>().WriteParaLogin(oLogin);
 
 
-            if (flag == true)
+            if (loginResult == true)
             {
                 // OpenFlag keeps the version check from running again while an earlier pass still
                 // waits on an alert; it is cleared at the end of this branch.
@@ -78,10 +78,10 @@ namespace RenveTra
 
                     if (Convert.ToString(obj[0]) != "")
                     {
-                        // The client version arrives with a "TB" prefix, which is stripped before
+                        // The server version arrives with a "TB" prefix, which is stripped before
                         // it is compared as a number with iServerVer.
-                        var iClientVer = Convert.ToInt32(Convert.ToString(obj[0]).Replace("TB", ""));
-                        if (iServerVer == iClientVer)
+                        var iServer = Convert.ToInt32(Convert.ToString(obj[0]).Replace("TB", ""));
+                        if (iServerVer == iServer)
                         {
                             if (!Convert.ToBoolean(obj[2]))
                             {
@@ -100,8 +100,7 @@ namespace RenveTra
 
                                     await DependencyService.Get<FuncInterface>().WriteParaLogin(oLogin);
 
-                                    wbsLoginItem osLogin = new wbsLoginItem();
-                                    osLogin = ChangeClass();
+                                    wbsLoginItem osLogin = ChangeClass();
 
                                     // The device is registered for notifications only after the
                                     // version matches, the account check succeeds and the database
@@ -120,7 +119,7 @@ namespace RenveTra
                         }
                         else
                         {
-                            if (iServerVer < iClientVer)
+                            if (iServerVer < iServer)
                             {
                                 await DisplayAlert(AppResources.Warning, AppResources.CheckVer, AppResources.Confirm);
                             }
@@ -129,7 +128,7 @@ namespace RenveTra
                                 // When the server build is newer, the warning appears only if
                                 // either build number is below 20170116; if both are at or above
                                 // it, the older client passes without a message.
-                                if (iServerVer > iClientVer && (iServerVer < 20170116 || iClientVer < 20170116))
+                                if (iServerVer > iServer && (iServerVer < 20170116 || iServer < 20170116))
                                 {
                                     await DisplayAlert(AppResources.Warning, AppResources.CheckVer1, AppResources.Confirm);
                                 }
@@ -148,26 +147,26 @@ namespace RenveTra
             }
             else
             {
-                if (showFlag == true)
+                if (systemCheck == true)
                 {
                     // The login message text decides the response: a password-change reminder or
                     // an initial password logs out, connection error 10061 goes back to the login
                     // page, and anything else shows the first line of the message.
-                    if (msgFlag.Contains("PasswordRemindChangeException"))
+                    if (error.Contains("PasswordRemindChangeException"))
                     {
                         await DisplayAlert(AppResources.Warning, AppResources.LoginError_2, AppResources.Confirm);
                         CurrRenveTra.Logout(4);
                     }
                     else
                     {
-                        if (msgFlag.Contains("InitialPasswordException"))
+                        if (error.Contains("InitialPasswordException"))
                         {
                             await DisplayAlert(AppResources.Warning, AppResources.LoginError_3, AppResources.Confirm);
                             CurrRenveTra.Logout(4);
                         }
                         else
                         {
-                            if (msgFlag.Contains("ErrorCode:10061"))
+                            if (error.Contains("ErrorCode:10061"))
                             {
                                 await DisplayAlert(AppResources.Warning, AppResources.Err_Connection2, AppResources.Confirm);
                                 CurrRenveTra.ShowLoginPage();
@@ -176,7 +175,7 @@ namespace RenveTra
                             {
                                 // Splitting on every newline character means a "\r\n" newline
                                 // still yields the first line as msg[0].
-                                string[] msg = msgFlag.Split(Convert.ToString(Environment.NewLine).ToCharArray());
+                                string[] msg = error.Split(Environment.NewLine.ToCharArray());
                                 await DisplayAlert(AppResources.Warning, msg[0], AppResources.Confirm);
                                 CurrRenveTra.ShowLoginPage();
                             }
@@ -221,44 +220,44 @@ namespace RenveTra
             if (sGroupBuyData != string.Empty)
             {
                 TextReader reader = new StringReader(sGroupBuyData);
-                List<CanOrderList> stuffOrder = (List<CanOrderList>)(new XmlSerializer(typeof(List<CanOrderList>))).Deserialize(reader);
+                List<CanOrderList> canOrderList = (List<CanOrderList>)(new XmlSerializer(typeof(List<CanOrderList>))).Deserialize(reader);
 
-                for (int i = 0; i < stuffOrder.Count; i++)
+                for (int i = 0; i < canOrderList.Count; i++)
                 {
-                    bool isPersonQty = Convert.ToDouble(stuffOrder[i].PsnSum) > 0;
+                    bool isPersonQty = Convert.ToDouble(canOrderList[i].PsnSum) > 0;
 
-                    string queryTime = string.Empty;
-                    string queryTimeText = string.Empty;
+                    string countDown = string.Empty;
+                    string countDownUnits = string.Empty;
                     // Time left shows only the largest non-zero unit: days, else hours, else
                     // minutes. When DD, HH and MM are all zero, both the amount and its label stay
                     // empty.
-                    if (Convert.ToInt32(stuffOrder[i].DD) != 0)
+                    if (Convert.ToInt32(canOrderList[i].DD) != 0)
                     {
-                        queryTime = stuffOrder[i].DD;
-                        queryTimeText = AppResources.Day;
+                        countDown = canOrderList[i].DD;
+                        countDownUnits = AppResources.Day;
                     }
                     else
                     {
-                        if (Convert.ToInt32(stuffOrder[i].HH) != 0)
+                        if (Convert.ToInt32(canOrderList[i].HH) != 0)
                         {
-                            queryTime = stuffOrder[i].HH;
-                            queryTimeText = AppResources.Hour;
+                            countDown = canOrderList[i].HH;
+                            countDownUnits = AppResources.Hour;
                         }
                         else
                         {
-                            if (Convert.ToInt32(stuffOrder[i].MM) != 0)
+                            if (Convert.ToInt32(canOrderList[i].MM) != 0)
                             {
-                                queryTime = stuffOrder[i].MM;
-                                queryTimeText = AppResources.Min;
+                                countDown = canOrderList[i].MM;
+                                countDownUnits = AppResources.Min;
                             }
                         }
                     }
 
-                    string DirPos = stuffOrder[i].Dir;
+                    string DirPos = canOrderList[i].Dir;
 
 
                     String storeImageFileName;
-                    if (stuffOrder[i].PicFullName == null || stuffOrder[i].PicFullName == "")
+                    if (canOrderList[i].PicFullName == null || canOrderList[i].PicFullName == "")
                     {
                         storeImageFileName = "NoStoreImg.png";
                     }
@@ -266,16 +265,16 @@ namespace RenveTra
                     {
                         // Images load from the server's upload folder; an offer with no picture
                         // gets the bundled placeholder.
-                        storeImageFileName = LoginItem.Url + "/UpLoad/1001/" + stuffOrder[i].PicFullName;
+                        storeImageFileName = LoginItem.Url + "/UpLoad/1001/" + canOrderList[i].PicFullName;
                     }
 
                     // StaT and FinT are read as yyyyMMdd from their first eight characters, so
                     // "20170301..." becomes "2017/03/01"; a value shorter than eight characters
                     // throws here and stops the whole list from building.
-                    String SdateOrg = stuffOrder[i].StaT.Substring(0, 4) + "/" + stuffOrder[i].StaT.Substring(4, 2) + "/" + stuffOrder[i].StaT.Substring(6, 2);
-                    String EdateOrg = stuffOrder[i].FinT.Substring(0, 4) + "/" + stuffOrder[i].FinT.Substring(4, 2) + "/" + stuffOrder[i].FinT.Substring(6, 2);
+                    String SdateOrg = canOrderList[i].StaT.Substring(0, 4) + "/" + canOrderList[i].StaT.Substring(4, 2) + "/" + canOrderList[i].StaT.Substring(6, 2);
+                    String EdateOrg = canOrderList[i].FinT.Substring(0, 4) + "/" + canOrderList[i].FinT.Substring(4, 2) + "/" + canOrderList[i].FinT.Substring(6, 2);
 
-                    xStore.Add(new CanOrderListItem(storeImageFileName, stuffOrder[i].BillNo, stuffOrder[i].OrgPersonName, SdateOrg, EdateOrg, stuffOrder[i].WebSite, stuffOrder[i].GroupBuyName, AppResources.PatternName + stuffOrder[i].PatternName, isPersonQty, stuffOrder[i].TotalPsn, stuffOrder[i].TotalQty, queryTime, queryTimeText, Convert.ToBoolean(stuffOrder[i].IsHot), stuffOrder[i].VendorRemark, DirPos));
+                    xStore.Add(new CanOrderListItem(storeImageFileName, canOrderList[i].BillNo, canOrderList[i].OrgPersonName, SdateOrg, EdateOrg, canOrderList[i].WebSite, canOrderList[i].GroupBuyName, AppResources.PatternName + canOrderList[i].PatternName, isPersonQty, canOrderList[i].TotalPsn, canOrderList[i].TotalQty, countDown, countDownUnits, Convert.ToBoolean(canOrderList[i].IsHot), canOrderList[i].VendorRemark, DirPos));
                 }
 
                 DataTemplate cellTemplate = new DataTemplate(typeof(BuyItemCell));
@@ -318,7 +317,7 @@ namespace RenveTra
 
                             // The order handler is attached after the push, so when an order is
                             // placed on the detail page, this list reloads.
-                            CanOrderDetailPage.ProductCanOrdered += OnIProductDetailOrdered;
+                            CanOrderDetailPage.ProductCanOrdered += OnProductDetailOrdered;
                             OpenFlag = false;
                         }
                     }
@@ -391,7 +390,7 @@ namespace RenveTra
             return existFlag;
         }
 
-        void OnIProductDetailOrdered(object sender, CanOrderListItem oCanOrderListItem)
+        void OnProductDetailOrdered(object sender, CanOrderListItem oCanOrderListItem)
         {
             xStore = new ObservableCollection<CanOrderListItem>();
             string sGroupBuyData = string.Empty;
