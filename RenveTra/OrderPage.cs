@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Xamarin.Forms;
-using RenveTra;
 using System.Xml;
 using System.IO;
 using System.Xml.Serialization;
@@ -203,7 +202,7 @@ namespace RenveTra
                 TextColor = Color.Black
             };
 
-            var Block1 = new Grid
+            var summaryGrid = new Grid
             {
                 ColumnDefinitions =
                     {
@@ -211,10 +210,10 @@ namespace RenveTra
                         new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) },
                     }
                 };
-            Block1.Children.Add(DProduct, 0, 0);
-            Block1.Children.Add(vProduct, 1, 0);
+            summaryGrid.Children.Add(DProduct, 0, 0);
+            summaryGrid.Children.Add(vProduct, 1, 0);
 
-            var Block2 = new Grid
+            var priceGrid = new Grid
             {
                 ColumnDefinitions =
                     {
@@ -222,34 +221,34 @@ namespace RenveTra
                         new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) },
                     }
                 };
-            Block2.Children.Add(DPrice, 0, 0);
-            Block2.Children.Add(Price, 1, 0);
+            priceGrid.Children.Add(DPrice, 0, 0);
+            priceGrid.Children.Add(Price, 1, 0);
 
             // A limited item gets a four-column layout, with limits in columns 0–1 and current
             // totals in columns 2–3. An unlimited item shows only the totals, in columns 0–1.
             if (oEipGroupBuyDetailItem.IsLimit == true)
             {
-                Block2.Children.Add(DLimitQty, 0, 1);
-                Block2.Children.Add(DPsnLimit, 0, 2);
+                priceGrid.Children.Add(DLimitQty, 0, 1);
+                priceGrid.Children.Add(DPsnLimit, 0, 2);
 
-                Block2.Children.Add(DQtySum, 2, 1);
-                Block2.Children.Add(DPsnSum, 2, 2);
+                priceGrid.Children.Add(DQtySum, 2, 1);
+                priceGrid.Children.Add(DPsnSum, 2, 2);
 
-                Block2.Children.Add(LimitQty, 1, 1);
-                Block2.Children.Add(PsnLimit, 1, 2);
+                priceGrid.Children.Add(LimitQty, 1, 1);
+                priceGrid.Children.Add(PsnLimit, 1, 2);
 
-                Block2.Children.Add(QtySum, 3, 1);
-                Block2.Children.Add(PsnSum, 3, 2);
+                priceGrid.Children.Add(QtySum, 3, 1);
+                priceGrid.Children.Add(PsnSum, 3, 2);
             }else
             {
-                Block2.Children.Add(DQtySum, 0, 1);
-                Block2.Children.Add(DPsnSum, 0, 2);
+                priceGrid.Children.Add(DQtySum, 0, 1);
+                priceGrid.Children.Add(DPsnSum, 0, 2);
 
-                Block2.Children.Add(QtySum, 1, 1);
-                Block2.Children.Add(PsnSum, 1, 2);
+                priceGrid.Children.Add(QtySum, 1, 1);
+                priceGrid.Children.Add(PsnSum, 1, 2);
             }
 
-            var Block4 = new Grid
+            var quantityGrid = new Grid
             {
                 ColumnDefinitions =
                     {
@@ -259,12 +258,12 @@ namespace RenveTra
                         new ColumnDefinition { Width = GridLength.Auto },
                     }
             };
-            Block4.Children.Add(DQuantity, 0, 0);
-            Block4.Children.Add(Quantity, 1, 0);
-            Block4.Children.Add(countCut, 2, 0);
-            Block4.Children.Add(countAdd, 3, 0);
+            quantityGrid.Children.Add(DQuantity, 0, 0);
+            quantityGrid.Children.Add(Quantity, 1, 0);
+            quantityGrid.Children.Add(countCut, 2, 0);
+            quantityGrid.Children.Add(countAdd, 3, 0);
 
-            var Block5 = new Grid
+            var orderSummaryGrid = new Grid
             {
                 ColumnDefinitions =
                     {
@@ -272,25 +271,25 @@ namespace RenveTra
                         new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) },
                     }
             };
-            Block5.Children.Add(DOrderSummary, 0, 0);
-            Block5.Children.Add(OrderSummary, 1, 0);
+            orderSummaryGrid.Children.Add(DOrderSummary, 0, 0);
+            orderSummaryGrid.Children.Add(OrderSummary, 1, 0);
 
-            var Block = new StackLayout
+            var detailLayout = new StackLayout
             {
                 Orientation = StackOrientation.Vertical,
-                Children = { Block1, Block2, Block4, Block5 }
+                Children = { summaryGrid, priceGrid, quantityGrid, orderSummaryGrid }
             };
 
             var titleViewFrame = new Frame
             {
                 Padding = new Thickness(10, 10, 10, 5),
                 BackgroundColor = Color.White,
-                Content = Block
+                Content = detailLayout
             };
 
-            var PricrCount = new Label
+            var DPriceCount = new Label
             {
-                Text = AppResources.PricrCount,//"总金额",
+                Text = AppResources.PriceCount,//"总金额",
                 FontSize = 24,
                 TextColor = Color.Black,
                 VerticalTextAlignment = TextAlignment.Center
@@ -312,7 +311,7 @@ namespace RenveTra
                 TextColor = Color.White
             };
 
-            var bCommentBoder = new StackLayout
+            var bCommentBorder = new StackLayout
             {
                 Padding = new Thickness(5, 0, 5, 0),
                 VerticalOptions = LayoutOptions.Start,
@@ -326,7 +325,7 @@ namespace RenveTra
                 Padding = new Thickness(5, 5, 5, 5),
                 VerticalOptions = LayoutOptions.Start,
                 BackgroundColor = Color.White,
-                Content = bCommentBoder
+                Content = bCommentBorder
             };
 
             btn_Comment.Clicked += DisComment_Clicked;
@@ -336,7 +335,7 @@ namespace RenveTra
                 VerticalOptions = LayoutOptions.EndAndExpand,
                 Orientation = StackOrientation.Horizontal,
                 Children = {
-                    PricrCount,
+                    DPriceCount,
                     PriceCount
                     }
             };
@@ -349,7 +348,7 @@ namespace RenveTra
                     PriceView }
             };
 
-            var PriceViewBackgroundRight = new StackLayout
+            var PriceViewSeparator = new StackLayout
             {
                 BackgroundColor = Color.FromHex("ffa000"),
                 WidthRequest = 2,
@@ -429,7 +428,7 @@ namespace RenveTra
             };
             imageConfirm.GestureRecognizers.Add(tConfirm);
 
-            var Comfirm = new Label
+            var OrderConfirm = new Label
             {
                 Text = AppResources.OrderConfirm,//"确认开订??",
                 FontSize = 10,
@@ -443,7 +442,7 @@ namespace RenveTra
                 Spacing = 5,
                 Children = {
                     imageConfirm,
-                    Comfirm
+                    OrderConfirm
                 }
             };
 
@@ -453,7 +452,7 @@ namespace RenveTra
                 HorizontalOptions = LayoutOptions.EndAndExpand,
                 Spacing = 15,
                 Children = {
-                    PriceViewBackgroundRight,
+                    PriceViewSeparator,
                     OrderView
                 }
             };
@@ -490,23 +489,21 @@ namespace RenveTra
             Object[] paraItem = { 1001 };
             // Asks the platform service for the app version. The first element of the result is
             // the version text.
-            string msg = Convert.ToString(((Object[])DependencyService.Get<FuncInterface>(DependencyFetchTarget.GlobalInstance).CheckAppVersion(wbsLoginItem, "CheckAppVersion", paraItem,false))[0]);
+            string serverVersion = Convert.ToString(((Object[])DependencyService.Get<FuncInterface>(DependencyFetchTarget.GlobalInstance).CheckAppVersion(wbsLoginItem, "CheckAppVersion", paraItem,false))[0]);
             // Strips the "TB" prefix so the rest can be parsed as a whole number.
-            var strlen_msg = Convert.ToString(msg).Replace("TB", "");
-            var num_msg = Convert.ToInt32(strlen_msg);
+            var iServer = Convert.ToInt32(serverVersion.Replace("TB", ""));
 
             // When the reported version is below this threshold, the layout without the comment
             // frame is used, so reviews cannot be loaded.
-            if (Convert.ToInt32(num_msg) < 20210813)
+            if (iServer < 20210813)
             {
-                var layout2 = new StackLayout
+                layout = new StackLayout
                 {
                     Orientation = StackOrientation.Vertical,
                     Padding = new Thickness(10, 10, 10, 10),
                     BackgroundColor = Color.FromHex("#cccccc"),
                     Children = { titleViewFrame, PriceViewFrame }
                 };
-                layout = layout2;
             }
 
             // Keeps the total in step with the quantity. Clearing the entry, or text that is not a
@@ -548,8 +545,7 @@ namespace RenveTra
             if (Quantity.Text != "")
             {
                 // The text is parsed as a number, so a decimal quantity such as "2.5" gives "3.5".
-                // "{0:F0}" gets a string argument, so it passes the text through unchanged.
-                Quantity.Text = String.Format("{0:F0}", Convert.ToString(Convert.ToDouble(Quantity.Text) + 1));
+                Quantity.Text = Convert.ToString(Convert.ToDouble(Quantity.Text) + 1);
             }
             else
             {
@@ -566,7 +562,7 @@ namespace RenveTra
                 // Decrementing stops below 1, so the quantity never goes negative by tapping.
                 if (Convert.ToDouble(Quantity.Text) >= 1)
                 {
-                    Quantity.Text = String.Format("{0:F0}", Convert.ToString(Convert.ToDouble(Quantity.Text) - 1));
+                    Quantity.Text = Convert.ToString(Convert.ToDouble(Quantity.Text) - 1);
                 }
             }
             else
@@ -608,8 +604,8 @@ namespace RenveTra
                 {
                     // Keeps only the first character of the reviewer's name. For example, "Abc" is
                     // shown as "A**".
-                    var psn = oEipVendComment[i].PersonName.Substring(0, 1) + "**";
-                    xProduct.Add(new CommentHistory(oEipVendComment[i].VendorId, oEipVendComment[i].ParentRowCode, oEipVendComment[i].ProdName, oEipVendComment[i].PersonId, psn, oEipVendComment[i].Comment, oEipVendComment[i].Score));
+                    var maskedName = oEipVendComment[i].PersonName.Substring(0, 1) + "**";
+                    xProduct.Add(new CommentHistory(oEipVendComment[i].VendorId, oEipVendComment[i].ParentRowCode, oEipVendComment[i].ProdName, oEipVendComment[i].PersonId, maskedName, oEipVendComment[i].Comment, oEipVendComment[i].Score));
                 }
             }
             // Nothing new is drawn when this fetch returned nothing or no comments have been
@@ -617,7 +613,7 @@ namespace RenveTra
             if (xProduct.Count == 0 || String.IsNullOrEmpty(result)) { return; }
             var buyCommentTemplate = new DataTemplate(typeof(OrderPageItemCell));
 
-            var myvendorListView = new ListView
+            var commentListView = new ListView
             {
                 ItemsSource = xProduct,
                 ItemTemplate = buyCommentTemplate,
@@ -625,13 +621,13 @@ namespace RenveTra
                 SeparatorColor = Color.FromHex("#cccccc"),
             };
 
-            var titleView4 = new StackLayout
+            var commentView = new StackLayout
             {
                 Orientation = StackOrientation.Vertical,
                 VerticalOptions = LayoutOptions.Start,
                 BackgroundColor = Color.White,
                 Children = {
-                    myvendorListView
+                    commentListView
                 }
             };
 
@@ -641,7 +637,7 @@ namespace RenveTra
             var relativeLayout = new RelativeLayout();
 
             relativeLayout.Children.Add(
-            myvendorListView,
+            commentListView,
             Constraint.Constant(0), //x
             Constraint.Constant(0), //y
             Constraint.RelativeToParent((parent) => {
@@ -655,7 +651,7 @@ namespace RenveTra
 
             // Reuses the frames built in the constructor, so the quantity and note entries keep
             // what the user typed. The comment button stays last so it can load the next page.
-            var layout4 = new StackLayout
+            var commentLayout = new StackLayout
             {
                 Orientation = StackOrientation.Vertical,
                 Padding = new Thickness(10, 10, 10, 10),
@@ -669,7 +665,7 @@ namespace RenveTra
             {
                 Padding = new Thickness(10, Device.OnPlatform(20, 0, 0), 10, 5),
                 VerticalOptions = LayoutOptions.Start,
-                Content = new StackLayout { Children = { (StackLayout)obLayout[0], layout4 },
+                Content = new StackLayout { Children = { (StackLayout)obLayout[0], commentLayout },
                 }
             };
         }

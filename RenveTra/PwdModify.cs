@@ -73,7 +73,7 @@ namespace RenveTra
 
             btnSave.Clicked += BtnSave_Clicked;
 
-            var tableView = new Grid()
+            var fieldGrid = new Grid()
             {   VerticalOptions = LayoutOptions.CenterAndExpand,
                 RowDefinitions =
                 {   new RowDefinition  { Height = GridLength.Auto },
@@ -86,17 +86,17 @@ namespace RenveTra
                 }
             };
 
-            tableView.Children.Add(labPwdOld, 0, 1, 0, 1);
-            tableView.Children.Add(labPwdNew, 0, 1, 1, 2);
-            tableView.Children.Add(labPwdNewCheck, 0, 1, 2, 3);
-            tableView.Children.Add(txtPwdOld, 1, 2, 0, 1);
-            tableView.Children.Add(txtPwdNew, 1, 2, 1, 2);
-            tableView.Children.Add(txtPwdNewCheck, 1, 2, 2, 3);
+            fieldGrid.Children.Add(labPwdOld, 0, 1, 0, 1);
+            fieldGrid.Children.Add(labPwdNew, 0, 1, 1, 2);
+            fieldGrid.Children.Add(labPwdNewCheck, 0, 1, 2, 3);
+            fieldGrid.Children.Add(txtPwdOld, 1, 2, 0, 1);
+            fieldGrid.Children.Add(txtPwdNew, 1, 2, 1, 2);
+            fieldGrid.Children.Add(txtPwdNewCheck, 1, 2, 2, 3);
             
 			var stackBody = new StackLayout
             {   Padding = new Thickness(20, Device.OnPlatform(10, 0, 0), 20, 0),
                 Children =
-                {   tableView
+                {   fieldGrid
                 }
             };
 
@@ -144,10 +144,9 @@ namespace RenveTra
             {
                 UserDialogs.Instance.ShowLoading("Loading", MaskType.Black);
                 object[] obj = { txtPwdOld.Text, txtPwdNew.Text };
-                object[] objRet = null;                
                 // The reply is read as an array whose first item is a status code: 0 means the
                 // server refused, with its message in the second item; 1 means success.
-                objRet = (object[])DependencyService.Get<FuncInterface>().ChangePassword(oLogin, obj);
+                object[] objRet = (object[])DependencyService.Get<FuncInterface>().ChangePassword(oLogin, obj);
                 switch (Convert.ToInt32(objRet[0]))
                 {
                     case 0:
@@ -196,18 +195,16 @@ namespace RenveTra
         private async Task CheckVersion()
         {
             var loginData = await Task.Run(() => Login(oLogin));
-            object[] tmp = (object[])loginData;
-            bool isLogin = Convert.ToBoolean(tmp[0]);
+            object[] loginResult = (object[])loginData;
+            bool isLogin = Convert.ToBoolean(loginResult[0]);
             // The first item of the sign-in result says whether sign-in worked; the message taken
             // here is not used further below.
-            string loginMsg = Convert.ToString(tmp[2]);
+            string loginMsg = Convert.ToString(loginResult[2]);
             if (isLogin)
             {
                 // The value sent with CheckAppVersion is fixed.
                 object[] obj = { 1001 };
-                object objRet = null;
-                objRet = DependencyService.Get<FuncInterface>().CheckAppVersion(oLogin, "CheckAppVersion", obj, false);
-                object[] strRet = (object[])objRet;
+                object[] strRet = (object[])DependencyService.Get<FuncInterface>().CheckAppVersion(oLogin, "CheckAppVersion", obj, false);
                 #region 驗證 App Version
                 // An error text in the first item means the check itself failed, so the user is
                 // sent back to sign-in without saving anything.
@@ -303,7 +300,6 @@ namespace RenveTra
                     }
                 }
                 #endregion
-                strRet = null;
             }
             else
             {

@@ -65,7 +65,7 @@ namespace RenveTra
             var limit = new Label { Text = oPsnOrderHistoryItem.PsnLimit, FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)), TextColor = Color.Black };
             var quantityTitle = new Label { Text = AppResources.QtySum, FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)), TextColor = Color.Gray, WidthRequest = 75 };
             var quantity = new Label { Text = oPsnOrderHistoryItem.Quantity, FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)), TextColor = Color.Black };
-            var cumulativeMoneyTitle = new Label { Text = AppResources.PricrCount, FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)), TextColor = Color.Black, WidthRequest = 75 };
+            var cumulativeMoneyTitle = new Label { Text = AppResources.PriceCount, FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)), TextColor = Color.Black, WidthRequest = 75 };
             var cumulativeMoney = new Label { Text = oPsnOrderHistoryItem.Money, FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)), TextColor = Color.FromHex("#ffa000") };
             var summaryTitle2 = new Label { Text = AppResources.OrderSummary, FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)), TextColor = Color.Gray, WidthRequest = 75 };
             var summary2 = new Label { Text = oPsnOrderHistoryItem.Summary, FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)), TextColor = Color.Gray, WidthRequest = 220 };
@@ -110,7 +110,7 @@ namespace RenveTra
                 BackgroundColor = Color.White,
                 Content = layoutProduct
             };
-            var layoutCmmentButton = new StackLayout
+            var layoutProductFrame = new StackLayout
             {
                 Orientation = StackOrientation.Vertical,
                 Padding = new Thickness(10, 10, 10, 10),
@@ -136,20 +136,20 @@ namespace RenveTra
             saveButton.Clicked += OnSaveButton;
             // Starts as an empty layout so the page layout below can always include it, even when
             // the comment section is not built.
-            StackLayout layoutCmmentButton2 = new StackLayout();
+            StackLayout layoutComment = new StackLayout();
             if (sTag == "Hist")
             {
                 object[] wParams = { 1001 };
-                object[] UserData = (object[])Xamarin.Forms.DependencyService.Get<FuncInterface>().CheckAppVersion(loginItem, "CheckAppVersion", wParams, false);
+                object[] versionInfo = (object[])DependencyService.Get<FuncInterface>().CheckAppVersion(loginItem, "CheckAppVersion", wParams, false);
                 // The version string has "TB" removed before conversion, so a value such as
                 // "TB20210813" becomes 20210813. Any other non-digit text makes Convert.ToInt32
                 // throw, and so does an empty string.
-                int AppVersion = Convert.ToInt32(Convert.ToString(UserData[0]).Replace("TB", ""));
+                int iServer = Convert.ToInt32(Convert.ToString(versionInfo[0]).Replace("TB", ""));
                 // The comment editor and save button are shown only when the reported version is
                 // 20210813 or later; otherwise the page stays read-only.
-                if (AppVersion >= 20210813)
+                if (iServer >= 20210813)
                 {
-                    layoutCmmentButton2 = new StackLayout
+                    layoutComment = new StackLayout
                     {
                         Orientation = StackOrientation.Vertical,
                         Padding = new Thickness(10, 10, 10, 10),
@@ -171,8 +171,8 @@ namespace RenveTra
                 Children =
                 {
                     layoutTitle,
-                    layoutCmmentButton,
-                    layoutCmmentButton2
+                    layoutProductFrame,
+                    layoutComment
 
                 }
             };
@@ -181,10 +181,8 @@ namespace RenveTra
             if (sTag == "List")
             {
                 string sGroupBuyData = string.Empty;
-                wbsLoginItem owbsLoginItem = new wbsLoginItem();
-                // The cancel calls run under the identity from ChangeClass; the new instance on
-                // the line above is overwritten straight away.
-                owbsLoginItem = ChangeClass();
+                // The cancel calls run under the identity from ChangeClass.
+                wbsLoginItem owbsLoginItem = ChangeClass();
                 // Parameters for CancelOneBookApp are built once, when the page is created.
                 // OrderTimeOriginal must convert to a long, or the constructor throws.
                 object[] wParams = { oPsnOrderHistoryItem.BillNo, Convert.ToInt32(psnOrderHistory.FromRowCode), Convert.ToInt64(oPsnOrderHistoryItem.OrderTimeOriginal) };
@@ -201,25 +199,25 @@ namespace RenveTra
                             // value from page construction, because the "List" branch never ran
                             // that check.
                             object[] versionParams = { 1001 };
-                            object[] UserData = (object[])Xamarin.Forms.DependencyService.Get<FuncInterface>().CheckAppVersion(loginItem, "CheckAppVersion", versionParams, false);
-                            int AppVersion = Convert.ToInt32(Convert.ToString(UserData[0]).Replace("TB", ""));
+                            object[] versionInfo = (object[])DependencyService.Get<FuncInterface>().CheckAppVersion(loginItem, "CheckAppVersion", versionParams, false);
+                            int iServer = Convert.ToInt32(Convert.ToString(versionInfo[0]).Replace("TB", ""));
 
                             sGroupBuyData = DependencyService.Get<FuncInterface>().GetXmlData(owbsLoginItem, "CancelOneBookApp", wParams, false, 0);
                             // Only the exact reply "1" counts as success; anything else, including
                             // an empty string, takes the failure branch.
                             if (sGroupBuyData == "1")
                             {
-                                if (AppVersion >= 20210813)
+                                if (iServer >= 20210813)
                                 {
                                     // The vendor comment is deleted only after the booking is
                                     // cancelled, so a refused cancel keeps it; the result of that
                                     // call is not checked.
-                                    object[] wParams1 = { vendorId, Convert.ToInt32(fromRowCode), billNo, personId, orderTime };
-                                    Xamarin.Forms.DependencyService.Get<FuncInterface>().GetXmlData2(owbsLoginItem, "DelVendorComment", wParams1, false, "EipVendor");
+                                    object[] commentParams = { vendorId, fromRowCode, billNo, personId, orderTime };
+                                    DependencyService.Get<FuncInterface>().GetXmlData2(owbsLoginItem, "DelVendorComment", commentParams, false, "EipVendor");
                                 }
                                 // Subscribers are told before the page pops, so they can remove
                                 // the item from their list while this page is still on the stack.
-                                ProductDeleteed?.Invoke(this, oPsnOrderHistoryItem);
+                                ProductDeleted?.Invoke(this, oPsnOrderHistoryItem);
                                 await Navigation.PopAsync();
                             }
                             else
@@ -246,14 +244,13 @@ namespace RenveTra
         /// </summary>
         object[] GetComment(wbsLoginItem loginItem, PsnOrderHistoryItem oPsnOrderHistoryItem)
         {
-            var videoList = Xamarin.Forms.DependencyService.Get<FuncInterface>().GetComment(loginItem, oPsnOrderHistoryItem);
-            return videoList;
+            return DependencyService.Get<FuncInterface>().GetComment(loginItem, oPsnOrderHistoryItem);
         }
 
         /// <summary>
         /// Raised with the cancelled order item, and only after the server confirms the cancel.
         /// </summary>
-        public System.EventHandler<PsnOrderHistoryItem> ProductDeleteed;
+        public EventHandler<PsnOrderHistoryItem> ProductDeleted;
 
         PsnOrderHistoryItem psnOrderHistoryItem;
         string vendorId;
@@ -273,7 +270,7 @@ namespace RenveTra
             var answer = await DisplayAlert(AppResources.Remind, AppResources.SaveModify, AppResources.Yes, AppResources.No);
             if (answer)
             {
-                Xamarin.Forms.DependencyService.Get<FuncInterface>().UpdComment(wbsLoginItem, psnOrderHistoryItem, vendorId, prodName, fromRowCode, billNo, personId, orderTime, 0, editor.Text);
+                DependencyService.Get<FuncInterface>().UpdComment(wbsLoginItem, psnOrderHistoryItem, vendorId, prodName, fromRowCode, billNo, personId, orderTime, 0, editor.Text);
             }
         }
     }

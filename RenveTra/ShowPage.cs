@@ -28,8 +28,7 @@ namespace RenveTra
             string sGroupBuyData = string.Empty;
 
             object[] wParams = new object[] { };
-            wbsLoginItem owbsLoginItem = new wbsLoginItem();
-            owbsLoginItem = ChangeClass();
+            wbsLoginItem owbsLoginItem = ChangeClass();
 
             if (FromTag == "List")
             {
@@ -57,8 +56,7 @@ namespace RenveTra
 
             if (sGroupBuyData != string.Empty)
             {
-                TextReader trGroupBuyData;
-                trGroupBuyData = new StringReader(sGroupBuyData);
+                TextReader trGroupBuyData = new StringReader(sGroupBuyData);
                 XmlSerializer serializer = new XmlSerializer(typeof(List<PsnOrderHistory>));
                 List<PsnOrderHistory> oPsnOrderHistory = (List<PsnOrderHistory>)serializer.Deserialize(trGroupBuyData);
                 List<PsnOrderHistory> oLoadedHistory = new List<PsnOrderHistory>(oPsnOrderHistory);
@@ -117,15 +115,14 @@ namespace RenveTra
                         OpenFlag = true;
                         // Matches the raw record on both bill number and row id, since a bill
                         // number alone may repeat. It is null when no record matches.
-                        var CrowId = oLoadedHistory.Find(x => (x.BillNo == ProductItem.BillNo) && (x.FromRowId == ProductItem.FromRowId));
-                        var DPage = new ShowDetailPage(owbsLoginItem, ProductItem, FromTag, CrowId);
+                        var historyRecord = oLoadedHistory.Find(x => (x.BillNo == ProductItem.BillNo) && (x.FromRowId == ProductItem.FromRowId));
+                        var detailPage = new ShowDetailPage(owbsLoginItem, ProductItem, FromTag, historyRecord);
 
-                        await Navigation.PushAsync(DPage);
+                        await Navigation.PushAsync(detailPage);
                         // Once the detail page reports a deletion, the row is taken out of the
                         // shown collection.
-                        DPage.ProductDeleteed += OnIProductDetailDeleteed;
+                        detailPage.ProductDeleted += OnProductDetailDeleted;
                         OpenFlag = false;
-                        DPage = null;
 
                     }
                 };
@@ -237,7 +234,7 @@ namespace RenveTra
         /// The row is found through the collection's equality lookup. An item that is not present
         /// leaves the list unchanged.
         /// </summary>
-        private void OnIProductDetailDeleteed(object sender, PsnOrderHistoryItem oPsnOrderHistoryItem)
+        private void OnProductDetailDeleted(object sender, PsnOrderHistoryItem oPsnOrderHistoryItem)
         {
             int idx = xProduct.IndexOf(oPsnOrderHistoryItem);
             if (idx != -1)
