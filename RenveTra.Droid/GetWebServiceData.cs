@@ -72,7 +72,6 @@ namespace RenveTra.Droid
 
                 if (message != "" && message != null)
                 {
-                    string[] messageArr = message.Split(Environment.NewLine.ToCharArray());
                     // Keeps the whole message, unlike ChangePassword, which keeps only the first
                     // line.
                     Flag[2] = message;
@@ -121,7 +120,6 @@ namespace RenveTra.Droid
                         owbsLoginItem.Lang = "zh-CHT";
                         break;
                 }
-                object sResultVal = new object();
                 sRtnInfo = Convert.ToString(webservice.ExecuteProc(owbsLoginItem.DBName, owbsLoginItem.Lang, owbsLoginItem.Account, WEB_B_PW, "EIPGroupBuySetOut", sFunc, wParams, bUco, 0));
             }
             catch (Exception ex)
@@ -218,7 +216,6 @@ namespace RenveTra.Droid
                         owbsLoginItem.Lang = "zh-CHT";
                         break;
                 }
-                object sResultVal = new object();
                 iRtnInfo = Convert.ToInt32(webservice.ExecuteProc(owbsLoginItem.DBName, owbsLoginItem.Lang, owbsLoginItem.Account, WEB_B_PW, sFunc, sMethodName, wParams, bUco, 0));
             }
             catch (Exception)
@@ -273,21 +270,15 @@ namespace RenveTra.Droid
 
         public string DatabaseFilePath(string sFileName)
         {
-            var path = string.Empty;
-            
-            path = sFileName;
-
             // The file name is combined with the Personal special folder. A rooted sFileName would
             // replace that folder in the result.
-            return System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), path);
+            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), sFileName);
         }
 
 
         public string GetCurrentCultureInfo()
         {
-            string culture = Thread.CurrentThread.CurrentUICulture.ToString();
-            
-            return culture;
+            return Thread.CurrentThread.CurrentUICulture.ToString();
         }
 
 
@@ -324,7 +315,7 @@ namespace RenveTra.Droid
             catch (Exception ex)
             {
                 SaveLog(owbsLoginItem, ex.Message);
-                sRtnInfo = new object[] { "TB00000000", "", false, false, "" }; ;
+                sRtnInfo = new object[] { "TB00000000", "", false, false, "" };
                 return sRtnInfo;
             }
             finally
@@ -434,7 +425,6 @@ namespace RenveTra.Droid
             {
                 try
                 {
-                    object sResultVal = new object();
                     // Log key is "ErrorLOG" plus a 14-digit yyyyMMddHHmmss timestamp. If the
                     // failure came before the culture switch, Lang still holds its earlier value.
                     object[] params1 = new object[2] { "ErrorLOG" + DateTime.Now.ToString("yyyyMMddHHmmss"), "ChangePassword" + "\n" + ex.ToString() };
@@ -483,7 +473,7 @@ namespace RenveTra.Droid
 
                 // FromRowId must convert to Int32. A non-numeric value throws here and ends in the
                 // logged-failure path.
-                object[] IParams = new object[3] { Convert.ToString(psnOrderHistoryItem.BillNo), Convert.ToInt32(psnOrderHistoryItem.FromRowId), psnOrderHistoryItem.OrderTimeOriginal };
+                object[] IParams = new object[3] { psnOrderHistoryItem.BillNo, Convert.ToInt32(psnOrderHistoryItem.FromRowId), psnOrderHistoryItem.OrderTimeOriginal };
 
                 sRtnInfo = (object[])webservice.ExecuteProc(owbsLoginItem.DBName, owbsLoginItem.Lang, owbsLoginItem.Account, WEB_B_PW, "EIPGroupBuySetOut", "GetComment", IParams, true, 0);
             }
