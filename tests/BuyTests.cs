@@ -6,7 +6,7 @@ using Xunit;
 
 namespace RenveTra.Tests
 {
-    /// <summary>Jobs 5 to 8: the open group buys, a group buy's detail, ordering and submitting.</summary>
+    /// <summary>The open group buys, a group buy's detail, ordering and submitting.</summary>
     public class BuyTests
     {
         static List<T> Items<T>(AppDriver app, Page page)

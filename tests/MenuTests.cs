@@ -7,7 +7,7 @@ using Xunit;
 
 namespace RenveTra.Tests
 {
-    /// <summary>Jobs 4, 11 and 12: the menu, the About page, changing the password and logging out.</summary>
+    /// <summary>The menu, the About page, changing the password and logging out.</summary>
     public class MenuTests
     {
         [Fact]

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace RenveTra.Tests
 {
-    /// <summary>Jobs 9 and 10: current orders and order history.</summary>
+    /// <summary>Current orders and order history.</summary>
     public class ShowTests
     {
         static ShowPage OpenTab(AppDriver app, string menuTag)

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace RenveTra.Tests
 {
-    /// <summary>Jobs 1 to 3: settings and signing in through LoginPage.</summary>
+    /// <summary>Settings and signing in through LoginPage.</summary>
     public class SignInTests
     {
         static LoginPage StartAtSignIn(AppDriver app, wbsLoginItem saved)
